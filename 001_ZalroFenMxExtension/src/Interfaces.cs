@@ -1,0 +1,24 @@
+using System.Xml;
+
+namespace ZalroFen.MxExtension
+{
+    public interface EdgeFilter
+    {
+        /// <summary>
+        /// Decides whether an edge is kept during triangulation.
+        /// </summary>
+        bool Accept(Edge e);
+    }
+
+    public interface IListEvents<T>
+    {
+        event ListItemEventHandler<T> ItemAdded;
+        event ListItemEventHandler<T> ItemRemoved;
+    }
+
+    public interface IPersistXml
+    {
+        void Save(XmlWriter writer);
+        void Load(XmlReader reader);
+    }
+}
