@@ -22,12 +22,11 @@ namespace ZalroFen.Shared {
         }
 
         /// <summary>
-        /// The ID list starts empty here and is only filled by Deserialize, so a copy of an
-        /// already-read message shows no OIDs.
+        /// The ID list is read from the copied "OIDs" value, as Deserialize does.
         /// </summary>
         public ReloadFeaturesMessage(Message message) :
             base(message) {
-            _oids = new List<uint>();
+            ReadOIDs();
         }
 
         public UInt32 LayerID {
@@ -62,8 +61,12 @@ namespace ZalroFen.Shared {
         }
 
         protected override void Deserialize(Stream stream) {
-            _oids = new List<uint>();
             base.Deserialize(stream);
+            ReadOIDs();
+        }
+
+        private void ReadOIDs() {
+            _oids = new List<uint>();
             // Build feature ID list from message contents
             string values = GetValue("OIDs");
             // Empty entries are skipped, so an empty value or a trailing comma yields no IDs; any
