@@ -135,10 +135,8 @@ namespace ZalroFen.Shared
             foreach (MessengerClient client in _messenger.Clients)
             {
                 lvi = lstClients.Items.Add(client.Name);
-                // The second column is headed "Last Recieved" but is filled from LastSentTime, and
-                // the third from LastReceivedTime.
-                lvi.SubItems.Add(client.LastSentTime.ToShortTimeString());
                 lvi.SubItems.Add(client.LastReceivedTime.ToShortTimeString());
+                lvi.SubItems.Add(client.LastSentTime.ToShortTimeString());
             }
             lstClients.EndUpdate();
         }

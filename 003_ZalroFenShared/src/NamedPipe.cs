@@ -112,7 +112,7 @@ namespace ZalroFen.Shared
       if (_writeFd < 0 && _connected)
         _writeFd = OpenWrite(FifoPath(1));
       if (_writeFd < 0)
-        throw new NamedPipeSocketException(_lastError);
+        throw new MessengerClientWriteException(new NamedPipeSocketException(_lastError));
       int written = 0;
       GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
       try
@@ -123,7 +123,7 @@ namespace ZalroFen.Shared
           if (res < 0)
           {
             _lastError = (uint)Marshal.GetLastWin32Error();
-            throw new NamedPipeSocketException(_lastError);
+            throw new MessengerClientWriteException(new NamedPipeSocketException(_lastError));
           }
           written += (int)res;
         }
