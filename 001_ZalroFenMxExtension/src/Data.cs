@@ -20,6 +20,15 @@ namespace ZalroFen.MxExtension
     /// </summary>
     public static class ArcUtil
     {
+        /// <summary>
+        /// Releases a host object that is a COM object; a managed one needs no release.
+        /// </summary>
+        public static void ReleaseComObject(object o)
+        {
+            if (System.Runtime.InteropServices.Marshal.IsComObject(o))
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(o);
+        }
+
         public static IColor MakeColor(int r, int g, int b)
         {
             return MakeColor(r, g, b, 255);
@@ -280,7 +289,7 @@ namespace ZalroFen.MxExtension
                 }
                 // The cursor is released explicitly so the COM object does not keep its data
                 // source open until finalization.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(cursor);
+                ArcUtil.ReleaseComObject(cursor);
             }
             return list;
         }

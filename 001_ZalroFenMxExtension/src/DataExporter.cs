@@ -42,7 +42,7 @@ namespace ZalroFen.MxExtension
 				ICursor cursor = (ICursor)((IFeatureLayer)layer).Search (null, true);
 				Stream file = _package.AddNewFile (filename);
 				WriteCSV (cursor, file);
-				Marshal.ReleaseComObject (cursor);
+				ArcUtil.ReleaseComObject (cursor);
 			}
 			else
 			{

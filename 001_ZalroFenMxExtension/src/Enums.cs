@@ -64,7 +64,8 @@ namespace ZalroFen.MxExtension
     {
         Reference = 0,
         Copy = 1,
-        Screenshot = 2
+        Screenshot = 2,
+        Generate = 3
     }
 
     public enum ExportMaterialType
@@ -180,7 +181,10 @@ namespace ZalroFen.MxExtension
         List = 4,
         Details = 8,
         StartEnvironments = 16,
-        StartMaterials = 32
+        StartMaterials = 32,
+        Default = 64,
+        EnvironmentsOnly = 128,
+        AllowBrowse = 256
     }
 
     public enum LibraryBrowseType
@@ -192,5 +196,76 @@ namespace ZalroFen.MxExtension
         /// All is -1 so every bit is set and it includes each type.
         /// </summary>
         All = -1
+    }
+
+    public enum VertexOrder
+    {
+        Clockwise = 0,
+        CounterClockwise = 1
+    }
+
+    /// <summary>
+    /// Neither also stands for a point on the line (collinear).
+    /// </summary>
+    public enum LineSide
+    {
+        Left = 0,
+        Right = 1,
+        Neither = 2
+    }
+
+    public enum NodeType
+    {
+        Library = 0,
+        LocalSystem = 1,
+        UNC = 2,
+        Web = 3,
+        Placeholder = 4,
+        Recent = 5,
+        Favorites = 6,
+        Environments = 7
+    }
+
+    public enum LibraryItemType
+    {
+        Unknown = 0,
+        Folder = 1,
+        Environment = 2,
+        Material = 3,
+        Model = 4,
+        Generic = 5
+    }
+
+    public enum LibraryMaterialType
+    {
+        Image = 0,
+        Script = 1
+    }
+
+    public enum ParameterType
+    {
+        Unknown = 0,
+        Image = 1,
+        Real = 2,
+        Integer = 3,
+        Background = 4
+    }
+
+    /// <summary>
+    /// Context IDs of the commands in the What's This help file.
+    /// </summary>
+    public enum HelpID
+    {
+        ExportNow = 1,
+        ExportSelected = 2,
+        LaunchViewer = 3,
+        Settings = 4
+    }
+
+    /// <summary>
+    /// Window message codes for Win32Window.SendMessage; no caller names one yet.
+    /// </summary>
+    public enum Win32Message : uint
+    {
     }
 }

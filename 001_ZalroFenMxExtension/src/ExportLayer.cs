@@ -401,7 +401,7 @@ namespace ZalroFen.MxExtension
             {
                 return _id;
             }
-            return _layer.GetLayerID();
+            return Export3DLayerExt.GetLayerID(_layer);
         }
         set
         {

@@ -246,7 +246,7 @@ namespace ZalroFen.MxExtension
 				cursor.InsertFeature(featureBuffer);
 			}
 
-			System.Runtime.InteropServices.Marshal
+			ArcUtil
 				.ReleaseComObject(cursor);
 			cursor = null;
 		}

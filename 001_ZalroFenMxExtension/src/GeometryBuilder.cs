@@ -1,4 +1,3 @@
-using ZalroFen.Core;
 using System;
 using System.Collections.Generic;
 using ESRI.ArcGIS.Geodatabase;

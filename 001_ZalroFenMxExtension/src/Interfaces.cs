@@ -10,6 +10,8 @@ namespace ZalroFen.MxExtension
         bool Accept(Edge e);
     }
 
+    public delegate void ListItemEventHandler<T>(object sender, ListItemEventArgs<T> e);
+
     public interface IListEvents<T>
     {
         event ListItemEventHandler<T> ItemAdded;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 
 using ZalroFen.Shared;
-using ZalroFen.Properties;
 
 namespace ZalroFen.MxExtension {
   /// <summary>

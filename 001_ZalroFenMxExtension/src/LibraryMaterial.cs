@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Xml;
 
 using ZalroFen.Shared;
-using ZalroFen.Properties;
 
 namespace ZalroFen.MxExtension {
   /// <summary>

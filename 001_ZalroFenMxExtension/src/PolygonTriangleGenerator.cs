@@ -356,7 +356,7 @@ namespace ZalroFen.MxExtension
 					LineSide side = GeomUtil.SegmentSide(a,b,c);
 					// Collinear apexes are kept with a and b swapped so the winding stays
 					// consistent. Points on the right side are rejected.
-					if (side == LineSide.Collinear)
+					if (side == LineSide.Neither)
 						tri = new Triangle(b,a,c,bi,ai,ci);
 					else if (side == LineSide.Left)
 						tri = new Triangle(a,b,c,ai,bi,ci);

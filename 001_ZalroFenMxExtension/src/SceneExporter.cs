@@ -747,12 +747,12 @@ namespace ZalroFen.MxExtension
             (layer.ShapeType == esriGeometryType.esriGeometryPolygon && layer.UseCentroidOfPoly)
           )
           {
-            fileLayerInfo.LayerType = SceneFileLayerType.Feature;
+            fileLayerInfo.LayerType = SceneFileLayerType.ModelPoints;
             fileLayerInfo.CastsShadows = false;
           }
           else
           {
-            fileLayerInfo.LayerType = SceneFileLayerType.Model;
+            fileLayerInfo.LayerType = SceneFileLayerType.Extruded;
             fileLayerInfo.CastsShadows = layer.HasSides();
           }
 
@@ -854,7 +854,7 @@ namespace ZalroFen.MxExtension
       if (this._map.ClipToTerrain && this._map.TerrainLayer != null)
       {
         Projection exportProj = new Projection(layer.GetCoordinateSystem(), this._mapProj);
-        query = ArcUtil.CreateSpatialQuery(exportProj.Inverse(_terrainBounds));
+        query = (ISpatialFilter)ArcUtil.CreateSpatialQuery(exportProj.Inverse(_terrainBounds));
         modelGenerator.ClipEnvelope = exportProj.Inverse(_terrainBounds).GetEnvelope();
       }
 
@@ -931,7 +931,7 @@ namespace ZalroFen.MxExtension
       }
 
       // The cursor is released even if the loop stopped early.
-      System.Runtime.InteropServices.Marshal.ReleaseComObject(curRows);
+      ArcUtil.ReleaseComObject(curRows);
       
       return b;
     }

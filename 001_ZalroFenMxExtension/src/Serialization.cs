@@ -169,7 +169,7 @@ namespace ZalroFen.MxExtension
 					XmlPersistAttribute persist;
 					object value;
 					bool useAttrs;
-					FieldInfo[] fields;
+					System.Reflection.FieldInfo[] fields;
 					PropertyInfo[] properties;
 					BindingFlags flags;
 
@@ -212,7 +212,7 @@ namespace ZalroFen.MxExtension
 						flags |= BindingFlags.NonPublic;
 					fields = t.GetFields(flags);
 
-					foreach (FieldInfo field in fields)
+					foreach (System.Reflection.FieldInfo field in fields)
 					{
 						persist = null;
 						name = field.Name;
@@ -462,8 +462,8 @@ namespace ZalroFen.MxExtension
 		{
 			if (member is PropertyInfo)
 				((PropertyInfo) member).SetValue(host, value, null);
-			else if (member is FieldInfo)
-				((FieldInfo) member).SetValue(host, value);
+			else if (member is System.Reflection.FieldInfo)
+				((System.Reflection.FieldInfo) member).SetValue(host, value);
 		}
 
 		/// <summary>
@@ -476,8 +476,8 @@ namespace ZalroFen.MxExtension
 		{
 			if (member is PropertyInfo)
 				return ((PropertyInfo) member).GetValue(host, null);
-			else if (member is FieldInfo)
-				return ((FieldInfo) member).GetValue(host);
+			else if (member is System.Reflection.FieldInfo)
+				return ((System.Reflection.FieldInfo) member).GetValue(host);
 			else
 				throw new ArgumentException("Member must be a property or field.");
 		}
@@ -544,8 +544,8 @@ namespace ZalroFen.MxExtension
 		{
 			if (member is PropertyInfo)
 				return ((PropertyInfo) member).PropertyType;
-			else if (member is FieldInfo)
-				return ((FieldInfo) member).FieldType;
+			else if (member is System.Reflection.FieldInfo)
+				return ((System.Reflection.FieldInfo) member).FieldType;
 			else
 				return null;
 		}
@@ -591,9 +591,9 @@ namespace ZalroFen.MxExtension
 		/// <param name="type"></param>
 		/// <param name="name"></param>
 		/// <returns></returns>
-		private FieldInfo GetField(Type type, string name)
+		private System.Reflection.FieldInfo GetField(Type type, string name)
 		{
-			FieldInfo[] fields;
+			System.Reflection.FieldInfo[] fields;
 			object[] attrs;
 
 			BindingFlags flags = BindingFlags.Instance | BindingFlags.Public;
@@ -601,7 +601,7 @@ namespace ZalroFen.MxExtension
 				flags |= BindingFlags.NonPublic;
 
 			fields = type.GetFields(flags);
-			foreach (FieldInfo field in fields)
+			foreach (System.Reflection.FieldInfo field in fields)
 			{
 				if (field.Name == name)
 					return field;

@@ -787,7 +787,7 @@ namespace ZalroFen.MxExtension
 				featureCount = ArcUtil.CountRecords((ICursor)cursor);
 				// Counting uses up the cursor, so it is released and a new search is opened for
 				// the real pass.
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(cursor);
+				ArcUtil.ReleaseComObject(cursor);
 
 				args = new ProgressInitEventArgs(0, featureCount, "", "Generating terrain...");
 				OnInitProgress(args);
@@ -862,7 +862,7 @@ namespace ZalroFen.MxExtension
 			}
 			finally
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(cursor);
+				ArcUtil.ReleaseComObject(cursor);
 			}
 
 		}
@@ -888,7 +888,7 @@ namespace ZalroFen.MxExtension
 			try
 			{
 				featureCount = ArcUtil.CountRecords((ICursor)cursor);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(cursor);
+				ArcUtil.ReleaseComObject(cursor);
 
 				args = new ProgressInitEventArgs(0, featureCount, "", "Generating terrain...");
 				OnInitProgress(args);
@@ -965,7 +965,7 @@ namespace ZalroFen.MxExtension
 			}
 			finally
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(cursor);
+				ArcUtil.ReleaseComObject(cursor);
 			}
 		}
 
@@ -1392,7 +1392,7 @@ namespace ZalroFen.MxExtension
 					extent.Merge(new BoundingBox(feature.Extent));
 					feature = cursor.NextFeature();
 				}
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(cursor);
+				ArcUtil.ReleaseComObject(cursor);
 			}
 
 			return extent;

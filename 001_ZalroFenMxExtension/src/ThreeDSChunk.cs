@@ -85,7 +85,7 @@ namespace ZalroFen.MxExtension
             return res;
         }
 
-        public List<ThreeDSChunk> SearchChildren(ChunkType[] path)
+        public List<ThreeDSChunk> SearchChildren(params ChunkType[] path)
         {
             // An empty path has no chunk type to match, so it is rejected.
             if (path.Length == 0)

@@ -13,9 +13,9 @@ namespace ZalroFen.MxExtension
         public int Index;
         public System.Collections.Generic.List<TerrainTriangle> Triangles;
         public System.Collections.Generic.List<TerrainEdge> Edges;
-        public ZalroFen.Shared.Vector3 Point;
+        public Vector3 Point;
 
-        public TerrainNode(ZalroFen.Shared.Vector3 point)
+        public TerrainNode(Vector3 point)
         {
             this.Point = point;
             this.Triangles = new System.Collections.Generic.List<TerrainTriangle>();

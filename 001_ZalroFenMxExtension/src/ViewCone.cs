@@ -31,6 +31,18 @@ namespace ZalroFen.MxExtension
         private double _radius;
         #endregion
 
+        /// <summary>
+        /// Draws on the document's active view after each redraw; the radius is in display points.
+        /// </summary>
+        public ViewCone(ESRI.ArcGIS.ArcMapUI.IMxDocument doc)
+        {
+            _view = doc.ActiveView;
+            _radius = 40;
+            _lineWidth = 2;
+            LineColor = Color.Red;
+            ((IActiveViewEvents_Event)_view).AfterDraw += View_AfterDraw;
+        }
+
         #region Public properties
 
         public bool Enabled
@@ -129,7 +141,7 @@ namespace ZalroFen.MxExtension
             // its on-screen size at any scale.
             r = transform.FromPoints(_radius);
 
-            pcol = new Polyline();
+            pcol = (IPointCollection)new Polyline();
             // ax is half the chord width and ay the distance along the view direction; for a 90
             // degree angle and r of 10, both are about 7.07.
             ax = r * Math.Sin(_fovAngle / 2.0 * DegreesToRadians);

@@ -56,8 +56,9 @@ namespace ZalroFen.MxExtension
         #region IExtension
         public string Description
         {
-            get { return "Scenario 3D\r\nCopyright © Fenberia, LLC 2014\r\n\r\nScenario 3D Extension"; }
+            get { return AboutText; }
         }
+        internal const string AboutText = "Scenario 3D\r\nCopyright © Fenberia, LLC 2014\r\n\r\nScenario 3D Extension";
 
         public string ProductName
         {
@@ -700,7 +701,7 @@ namespace ZalroFen.MxExtension
                     case MessageType.SelectionChanged:
                         ShowViewerSelection(new SelectionChangedMessage(e.Message));
                         break;
-                    case MessageType.InitState:
+                    case MessageType.QuerySceneID:
                         // The scene ID is sent only if a scene exists. On a new document, nothing
                         // is sent until one is created.
                         if (_scene != null)
