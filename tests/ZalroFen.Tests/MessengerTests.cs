@@ -21,9 +21,10 @@ namespace ZalroFen.Tests
 
     public static void WaitFor(Func<bool> condition)
     {
-      for (int i = 0; i < 500 && !condition(); i++)
+      bool done = false;
+      for (int i = 0; i < 500 && !(done = condition()); i++)
         Thread.Sleep(10);
-      Assert.True(condition());
+      Assert.True(done);
     }
 
     [Fact]
