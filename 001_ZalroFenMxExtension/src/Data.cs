@@ -115,15 +115,15 @@ namespace ZalroFen.MxExtension
             return CountSelectedFeatures(layer, new BoundingBox());
         }
         /// <summary>
-        /// Only when bounds is Empty is a spatial filter built; otherwise filter stays null and the
-        /// search runs over the whole selection.
+        /// A spatial filter is built only when bounds is not Empty; otherwise filter stays null and
+        /// the search runs over the whole selection.
         /// </summary>
         public static int CountSelectedFeatures(IFeatureLayer layer, BoundingBox bounds)
         {
             ICursor cursor;
             IQueryFilter filter = null;
             IFeatureSelection selection = (IFeatureSelection)layer;
-            if (bounds.Empty)
+            if (!bounds.Empty)
             {
                 filter = CreateSpatialQuery(bounds);
             }
@@ -504,8 +504,8 @@ namespace ZalroFen.MxExtension
         }
         public bool Loaded
         {
-            // ToInt32 throws OverflowException on 64-bit for a pointer above the int range.
-            get { return _image.ToInt32() != 0; }
+            // The handle is compared with IntPtr.Zero, which holds for pointers of any width.
+            get { return _image != IntPtr.Zero; }
         }
 
         public bool Load(string filename)
@@ -516,11 +516,11 @@ namespace ZalroFen.MxExtension
             // fails, the load returns a null handle and Loaded is false.
             _format = FreeImage_GetFileType(filename, 0);
             _image = FreeImage_Load(_format, filename, 0);
-            return _image.ToInt32() != 0;
+            return _image != IntPtr.Zero;
         }
         public void Close()
         {
-            if (_image.ToInt32() != 0)
+            if (_image != IntPtr.Zero)
             {
                 FreeImage_Unload(_image);
                 _image = IntPtr.Zero;

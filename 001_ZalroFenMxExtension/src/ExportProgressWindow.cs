@@ -29,8 +29,8 @@ namespace ZalroFen.MxExtension
 
         /// <summary>
         /// Opens the window on its own thread and blocks here, pumping this thread's messages,
-        /// until the new window has been activated. Any earlier window is closed first. The wait
-        /// has no timeout, so if the window never activates this loop never ends.
+        /// until the new window has been shown. Any earlier window is closed first. The wait
+        /// has no timeout, so if the window is never shown this loop never ends.
         /// </summary>
         public static void Show(IWin32Window owner, SceneExporter exporter)
         {
@@ -44,7 +44,7 @@ namespace ZalroFen.MxExtension
             System.Threading.ParameterizedThreadStart threadStart = ShowProc;
             System.Threading.Thread thread = new System.Threading.Thread(threadStart);
             thread.Start(new WindowStartInfo(owner, exporter));
-            // _instanceLoaded is only set by OnActivated on the dialog thread. Sleep(1) keeps the
+            // _instanceLoaded is only set by OnShown on the dialog thread. Sleep(1) keeps the
             // wait from spinning a core at full load, and DoEvents keeps the caller's own UI
             // responsive meanwhile.
             while (_instanceLoaded == false)
@@ -357,12 +357,13 @@ namespace ZalroFen.MxExtension
         #region Event Handlers
 
         /// <summary>
-        /// Unblocks the wait loop in Show. This fires on every activation, not only the first one.
+        /// Unblocks the wait loop in Show. Shown, not Activated: without a window manager (X11)
+        /// a window is never activated.
         /// </summary>
-        protected override void OnActivated(EventArgs e)
+        protected override void OnShown(EventArgs e)
         {
             _instanceLoaded = true;
-            base.OnActivated(e);
+            base.OnShown(e);
         }
 
         private void btnCancel_Click(object sender, EventArgs e)

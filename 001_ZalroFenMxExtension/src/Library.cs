@@ -86,7 +86,7 @@ namespace ZalroFen.MxExtension
                 {
                     libFileName = libFileName.Substring(LibPathKey.Length);
                 }
-                prevPath = Path.Combine(path, libFileName);
+                prevPath = Path.Combine(path, libFileName.Replace('\\', Path.DirectorySeparatorChar));
             }
             else if (Path.IsPathRooted(libFileName))
             {
@@ -270,7 +270,7 @@ namespace ZalroFen.MxExtension
                 try
                 {
                     string par = Path.GetDirectoryName(path);
-                    if (par.ToLower().EndsWith(@"\backgrounds"))
+                    if (par.ToLower().EndsWith(Path.DirectorySeparatorChar + "backgrounds"))
                         return true;
                 }
                 catch { }

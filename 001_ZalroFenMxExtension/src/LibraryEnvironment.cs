@@ -10,7 +10,7 @@ namespace ZalroFen.MxExtension
     {
         double _offset = 0.5;
 
-        internal LibraryEnvironment() { }
+        public LibraryEnvironment() { }
 
         public LibraryEnvironment(string location) : base(location) { }
 

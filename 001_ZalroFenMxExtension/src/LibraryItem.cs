@@ -42,7 +42,7 @@ namespace ZalroFen.MxExtension {
     /// The base name of the item, i.e. its filename without the directory.
     /// </summary>
     public virtual String Name {
-      get { return System.IO.Path.GetFileName(_location); }
+      get { return System.IO.Path.GetFileName(_location?.Replace('\\', System.IO.Path.DirectorySeparatorChar)); }
     }
 
     public bool Empty {

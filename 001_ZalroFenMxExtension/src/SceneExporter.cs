@@ -1373,7 +1373,7 @@ namespace ZalroFen.MxExtension
     {
       BoundingBox box = new BoundingBox();
 
-      foreach (ExportLayer layer in map.GetLayers(true))
+      foreach (ExportLayer layer in map.GetLayers())
       {
         BoundingBox layerBox = layer.GetBounds(map.Map.SpatialReference as IProjectedCoordinateSystem);
 

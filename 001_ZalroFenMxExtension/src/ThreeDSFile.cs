@@ -58,7 +58,7 @@ namespace ZalroFen.MxExtension
 				c.Write (writer);
 			}
 
-			writer.Close ();
+			writer.Flush ();
 		}
 
 		public List<ThreeDSChunk> Chunks { get { return _chunks; } }

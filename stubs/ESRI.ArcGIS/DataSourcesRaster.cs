@@ -132,17 +132,22 @@ namespace ESRI.ArcGIS.DataSourcesRaster
       return size;
     }
 
-    // A point on the right or bottom edge belongs to the last column or row.
+    // A point on the right or bottom edge belongs to the last column or row; one a millionth of a
+    // cell outside an edge (rounding from projecting there and back) to the cell at that edge.
     public int ToPixelColumn(double X)
     {
-      int col = (int)Math.Floor((X - Extent.XMin) / Extent.Width * Width);
-      return col == Width && X <= Extent.XMax ? Width - 1 : col;
+      return ToPixel((X - Extent.XMin) / Extent.Width * Width, Width);
     }
 
     public int ToPixelRow(double Y)
     {
-      int row = (int)Math.Floor((Extent.YMax - Y) / Extent.Height * Height);
-      return row == Height && Y >= Extent.YMin ? Height - 1 : row;
+      return ToPixel((Extent.YMax - Y) / Extent.Height * Height, Height);
+    }
+
+    private static int ToPixel(double position, int count)
+    {
+      int pixel = (int)Math.Floor(position);
+      return position > -1e-6 && position < count + 1e-6 ? Math.Max(0, Math.Min(count - 1, pixel)) : pixel;
     }
 
     public IRasterBand Item(int Index)

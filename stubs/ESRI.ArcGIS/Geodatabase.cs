@@ -902,7 +902,7 @@ namespace ESRI.ArcGIS.Geodatabase
 
     public double get_Z(double X, double Y)
     {
-      foreach (NG.Polygon triangle in _index.Query(new NG.Envelope(X, X, Y, Y)))
+      foreach (NG.Polygon triangle in _index.Query(new NG.Envelope(X - 1e-6, X + 1e-6, Y - 1e-6, Y + 1e-6)))
       {
         NG.Coordinate[] c = triangle.Shell.Coordinates;
         double d = (c[1].Y - c[2].Y) * (c[0].X - c[2].X) + (c[2].X - c[1].X) * (c[0].Y - c[2].Y);
