@@ -33,10 +33,12 @@ namespace ZalroFen.MxExtension
 
         /// <summary>
         /// Draws on the document's active view after each redraw; the radius is in display points.
+        /// No drawing is awaited at first, so the first cone repaints the view at once.
         /// </summary>
         public ViewCone(ESRI.ArcGIS.ArcMapUI.IMxDocument doc)
         {
             _view = doc.ActiveView;
+            _drawn = true;
             _radius = 40;
             _lineWidth = 2;
             LineColor = Color.Red;

@@ -556,7 +556,7 @@ namespace ZalroFen.MxExtension
             }
             else
             {
-                if (_linkWithViewer)
+                if (_linkWithViewer && _scene != null)
                 {
                     ExportMap map = _scene.Maps.GetByID(e.MapID);
                     if (map != null && map.Map != null)
@@ -603,7 +603,7 @@ namespace ZalroFen.MxExtension
             }
             else
             {
-                if (_linkWithViewer)
+                if (_linkWithViewer && _scene != null)
                 {
                     ILayer layer = _scene.FindLayerByID(e.LayerID);
                     if (layer != null)
@@ -645,7 +645,7 @@ namespace ZalroFen.MxExtension
                 // The view cone is only redrawn when SetViewCone reports a change and the previous
                 // cone has already been painted. This stops repeated messages from queuing redraws
                 // faster than the display paints them.
-                if (_viewCone.SetViewCone(e.x, e.y, e.dx, e.dy, e.FOVAngle))
+                if (_viewCone != null && _viewCone.SetViewCone(e.x, e.y, e.dx, e.dy, e.FOVAngle))
                 {
                     _viewCone.Visible = true;
                     if (_viewCone.Enabled && _viewCone.DrawnSinceRefresh)
@@ -784,7 +784,7 @@ namespace ZalroFen.MxExtension
 
         private void ActiveView_FocusMapChanged()
         {
-            if (!_ignoreDocumentEvents && MxDoc.FocusMap != null)
+            if (!_ignoreDocumentEvents && MxDoc.FocusMap != null && _scene != null)
             {
                 // Focus changes the viewer caused are not sent back. Maps the scene does not
                 // contain are not reported.
