@@ -1407,6 +1407,7 @@ namespace ZalroFen.MxExtension
             if (!IgnoreSettingControls && rdoTopWidthField.Checked)
             {
                 _settings.Top.UseWidthField = true;
+                _settings.Top.WidthField = (string)ComboItem.GetSelectedValue(cboTopWidthField);
                 ApplySharedTopSettings();
                 ValueChanged();
             }
@@ -1733,6 +1734,7 @@ namespace ZalroFen.MxExtension
             if (!IgnoreSettingControls && rdoModelScaleField.Checked)
             {
                 _settings.UseModelScaleField = true;
+                _settings.ModelScaleField = (string)ComboItem.GetSelectedValue(cboModelScaleField);
                 ApplySharedModelSettings();
                 ValueChanged();
             }
@@ -1812,6 +1814,7 @@ namespace ZalroFen.MxExtension
             if (!IgnoreSettingControls && rdoModelOffsetField.Checked)
             {
                 _settings.ModelOffset.UseZField = true;
+                _settings.ModelOffset.ZField = (string)ComboItem.GetSelectedValue(cboModelOffsetField);
                 ApplySharedModelSettings();
                 ValueChanged();
             }
@@ -2014,7 +2017,7 @@ namespace ZalroFen.MxExtension
             if (_layerSettings != null)
             {
                 curTemplate = Library.GetFullPath(_layerSettings.Template).ToLower();
-                curTemplateFolder = System.IO.Path.GetDirectoryName(curTemplate);
+                curTemplateFolder = System.IO.Path.GetDirectoryName(Library.GetFullPath(_layerSettings.Template));
                 selectedDir = new DirectoryInfo(curTemplateFolder);
             }
             lstTemplates.Items.Clear();

@@ -40,6 +40,7 @@ namespace ZalroFen.MxExtension
                 // Template layers are resolved to the template's settings, and those settings are
                 // copied instead of the layer's own.
                 LayerTemplate template = Library.LoadTemplate(layerSettings.Template);
+                template.Settings.Layer = layerSettings.Layer;
                 layerCopy = this.CopyResources(template.Settings);
             }
             else
