@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 
 namespace ZalroFen.MxExtension
@@ -19,7 +20,10 @@ namespace ZalroFen.MxExtension
       SuspendLayout();
       lblDescription.Location = new Point(12, 12);
       lblDescription.Size = new Size(300, 90);
-      lblDescription.Text = ZalroFenExtension.AboutText;
+      // The extension's own description; reading it needs no started (nor finalized) extension.
+      ZalroFenExtension extension = (ZalroFenExtension)FormatterServices.GetUninitializedObject(typeof(ZalroFenExtension));
+      GC.SuppressFinalize(extension);
+      lblDescription.Text = extension.Description;
       btnOK.DialogResult = DialogResult.OK;
       btnOK.Location = new Point(237, 110);
       btnOK.Size = new Size(75, 23);

@@ -56,9 +56,8 @@ namespace ZalroFen.MxExtension
         #region IExtension
         public string Description
         {
-            get { return AboutText; }
+            get { return "Scenario 3D\r\nCopyright © Fenberia, LLC 2014\r\n\r\nScenario 3D Extension"; }
         }
-        internal const string AboutText = "Scenario 3D\r\nCopyright © Fenberia, LLC 2014\r\n\r\nScenario 3D Extension";
 
         public string ProductName
         {

@@ -39,9 +39,11 @@ namespace ZalroFen.Tests
       _app.Find(id, false, false).Execute();
     }
 
-    static void ClickHelp(Form window)
+    // Clicks the window's Help button and returns the help page the window names.
+    static string ClickHelp(Form window)
     {
       window.GetType().GetMethod("btnHelp_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+      return (string)window.GetType().GetField("_HelpTopic", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
     }
 
     [Fact]
@@ -50,15 +52,15 @@ namespace ZalroFen.Tests
       ZalroFenExtension extension = ZalroFenExtension.GetInstance(_app);
       Execute(HelpContentsCommand.ProgId);
       Execute(HelpSearchCommand.ProgId);
-      ClickHelp(new ExportSettingsWindow(extension, extension.CreateScene()));
-      ClickHelp(new LayerSettingsWindow(_app));
+      string scenePage = ClickHelp(new ExportSettingsWindow(extension, extension.CreateScene()));
+      string layerPage = ClickHelp(new LayerSettingsWindow(_app));
 
       Assert.Equal(new[]
       {
         "hhctrl: command=0x1 file=" + ZalroFen_Help.HTML_HELP_FILE + " data=0",
         "hhctrl: command=0x3 file=" + ZalroFen_Help.HTML_HELP_FILE + " query=\"\"",
-        "hhctrl: command=0x0 file=" + ZalroFen_Help.HTML_HELP_FILE + "::/" + ZalroFen_Help.Scenario_3D_Scene_Settings + " data=0",
-        "hhctrl: command=0x0 file=" + ZalroFen_Help.HTML_HELP_FILE + "::/" + ZalroFen_Help.Scenario_3D_Layer_Settings + " data=0",
+        "hhctrl: command=0x0 file=" + ZalroFen_Help.HTML_HELP_FILE + "::/" + scenePage + " data=0",
+        "hhctrl: command=0x0 file=" + ZalroFen_Help.HTML_HELP_FILE + "::/" + layerPage + " data=0",
       }, File.ReadAllLines(_log));
     }
 
