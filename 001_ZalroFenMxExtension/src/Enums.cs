@@ -182,8 +182,8 @@ namespace ZalroFen.MxExtension
         Details = 8,
         StartEnvironments = 16,
         StartMaterials = 32,
-        Default = 64,
-        EnvironmentsOnly = 128,
+        Default = None,
+        EnvironmentsOnly = StartEnvironments,
         AllowBrowse = 256
     }
 

@@ -2100,7 +2100,7 @@ namespace ZalroFen.MxExtension
                 Graphics g = e.Graphics;
                 Color fgColor;
                 template = ((LayerTemplate)((e.Item).Tag));
-                g.DrawImageUnscaled(template.Thumbnail, 0, 0);
+                g.DrawImageUnscaled(template.Thumbnail, bounds.X, bounds.Y);
                 if (e.Item.Selected)
                 {
                     Color bgcolor;

@@ -373,8 +373,8 @@ namespace ZalroFen.MxExtension
 
         private void ApplyRatio()
         {
-            // Height follows width through the image ratio: width 10 at ratio 2 gives height 20.
-            this._Material.TextureSettings.Height = this._Material.TextureSettings.Width * this._Ratio;
+            // Height follows width through the image ratio: width 10 at ratio 2 gives height 5.
+            this._Material.TextureSettings.Height = this._Material.TextureSettings.Width / this._Ratio;
             // Guarded so that setting udHeight does not feed back into udHeight_ValueChanged and
             // redraw twice.
             this._IgnoreControls = true;

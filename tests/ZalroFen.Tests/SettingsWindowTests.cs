@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -332,6 +334,57 @@ namespace ZalroFen.Tests
       Assert.Contains(Library.Favorites, i => i.ItemType == LibraryItemType.Folder && i.Name == "Models");
       Assert.Contains(Library.Favorites, i => i is LibraryEnvironment && i.Name == "Mountains");
       Assert.Equal("Mountains", Library.Recent.First().Name);
+    }
+
+    [Fact]
+    public void BackgroundBrowserOpensOnTheBackgrounds()
+    {
+      ExportSettingsWindow w = Show(new ExportSettingsWindow(ZalroFenExtension.GetInstance(_app), _scene));
+      When<LibraryBrowserWindow>(b => b.Close());
+      LibraryBrowserWindow.Show(null, "Select Material", LibraryBrowseType.Materials, LibraryBrowseOptions.StartMaterials);
+      string[] shown = null;
+      When<LibraryBrowserWindow>(b =>
+      {
+        shown = Texts(Get<ListView>(b, "lstFolder"));
+        Select(Get<ListView>(b, "lstFolder"), "Mountains");
+        Click(b, "btnOpen_Click");
+      });
+      Click(w, "btnBrowseSkybox_Click");
+
+      Assert.Equal(new[] { "Mountains" }, shown);
+      Assert.Equal("Mountains", Get<TextBox>(w, "txtSkybox").Text);
+    }
+
+    [Fact]
+    public void LockedTextureKeepsItsImagesShape()
+    {
+      string image = Path.Combine(_data, "wide.png");
+      new Bitmap(16, 8).Save(image, ImageFormat.Png);
+      TextureSettingsWindow t = Show(new TextureSettingsWindow { Material = new ExportMaterial { MaterialType = ExportMaterialType.Texture, LibraryMaterial = new LibraryMaterial(image) } });
+      Get<CheckBox>(t, "chkLockRatio").Checked = true;
+      Get<NumericUpDown>(t, "udWidth").Value = 10;
+
+      Assert.Equal(5, t.Material.TextureSettings.Height);
+    }
+
+    [Fact]
+    public void EachTemplateThumbnailIsDrawnInItsOwnRow()
+    {
+      string file = Path.Combine(_data, "Plain.xml");
+      new LayerTemplate(new ExportLayer(_parcels), "").Save(file);
+      ListView templates = Get<ListView>(LayerWindow(_parcels, new ExportLayer(_parcels) { ExportType = ExportType.Template, Template = file }), "lstTemplates");
+      ListViewItem second = templates.Items[1];
+      second.Selected = false;
+      Bitmap bitmap = new Bitmap(templates.Width, templates.Height);
+      using (Graphics g = Graphics.FromImage(bitmap))
+      {
+        DrawListViewSubItemEventArgs e = new DrawListViewSubItemEventArgs(g, second.Bounds, second, second.SubItems[0], 1, 0, templates.Columns[0], 0);
+        templates.FindForm().GetType().GetMethod("lstTemplates_DrawSubItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(templates.FindForm(), new object[] { templates, e });
+      }
+
+      Rectangle row = second.SubItems[0].Bounds;
+      Assert.Equal(0, bitmap.GetPixel(1, 1).A);
+      Assert.Equal(((Bitmap)((LayerTemplate)second.Tag).Thumbnail).GetPixel(1, 1), bitmap.GetPixel(row.X + 1, row.Y + 1));
     }
 
     [Fact]
