@@ -6,13 +6,15 @@ namespace ZalroFen.MxExtension
     public partial class ZalroFenExtension
     {
         /// <summary>
-        /// Listens for documents being opened or created in the host.
+        /// Listens for documents being opened or created in the host, and for another view
+        /// becoming the active one.
         /// </summary>
         private void StartDocumentEvents()
         {
             _documentEvents = (IDocumentEvents_Event)_app.Document;
             _documentEvents.OpenDocument += Document_OpenDocument;
             _documentEvents.NewDocument += Document_NewDocument;
+            _documentEvents.ActiveViewChanged += StartActiveViewEvents;
         }
 
         /// <summary>
@@ -24,6 +26,7 @@ namespace ZalroFen.MxExtension
             {
                 _documentEvents.OpenDocument -= Document_OpenDocument;
                 _documentEvents.NewDocument -= Document_NewDocument;
+                _documentEvents.ActiveViewChanged -= StartActiveViewEvents;
                 _documentEvents = null;
             }
         }

@@ -28,6 +28,7 @@ namespace HostStandIn
 
     public event IDocumentEvents_OpenDocumentEventHandler OpenDocument;
     public event IDocumentEvents_NewDocumentEventHandler NewDocument;
+    public event IDocumentEvents_ActiveViewChangedEventHandler ActiveViewChanged;
 
     // Raised when the table of contents or the title must be shown again.
     public event Action Changed;
@@ -245,7 +246,8 @@ namespace HostStandIn
       return map;
     }
 
-    // The listeners of the view that was active hear that another map has the focus.
+    // The listeners of the view that was active hear that another map has the focus, then the
+    // document's listeners that the focus map is the active view now.
     public void SetFocusMap(IMap map)
     {
       if (map == null || map == _focus)
@@ -255,6 +257,7 @@ namespace HostStandIn
       MapClass previous = _focus;
       _focus = (MapClass)map;
       Raise(previous.FireFocusMapChanged);
+      Raise(() => ActiveViewChanged?.Invoke());
       _focus.Refresh();
       OnChanged();
     }

@@ -21,9 +21,12 @@ namespace ESRI.ArcGIS.ArcMapUI
 
   public delegate void IDocumentEvents_NewDocumentEventHandler();
 
+  public delegate void IDocumentEvents_ActiveViewChangedEventHandler();
+
   public interface IDocumentEvents_Event
   {
     event IDocumentEvents_OpenDocumentEventHandler OpenDocument;
     event IDocumentEvents_NewDocumentEventHandler NewDocument;
+    event IDocumentEvents_ActiveViewChangedEventHandler ActiveViewChanged;
   }
 }

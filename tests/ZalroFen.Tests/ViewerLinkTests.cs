@@ -161,9 +161,17 @@ namespace ZalroFen.Tests
       Assert.Equal("False", setting.Value);
       Assert.True(_app.Doc.Dirty);
 
-      // The add-in hears the map that had the focus when the document opened: the focus moves last.
+      // The add-in follows the focus to the second map, hears its changes, and comes back.
       _app.Doc.SetFocusMap(_second);
       Assert.Equal(MapID(_second), new ActiveMapChangedMessage(Next(MessageType.ActiveMapChanged)).ActiveMapID);
+      ILayer spots = _second.Layers[0];
+      _app.Doc.SetVisible(spots, false);
+      Assert.Equal(Export3DLayerExt.GetLayerID(spots), new LayerChangedMessage(Next(MessageType.LayerChanged)).LayerID);
+      _app.Doc.SelectAll((IFeatureLayer)spots);
+      selection = new SelectionChangedMessage(Next(MessageType.SelectionChanged));
+      Assert.Equal(5, selection.GetSelectedFeatures(Export3DLayerExt.GetLayerID(spots)).Count);
+      _app.Doc.SetFocusMap(_first);
+      Assert.Equal(MapID(_first), new ActiveMapChangedMessage(Next(MessageType.ActiveMapChanged)).ActiveMapID);
     }
 
     [Fact]
