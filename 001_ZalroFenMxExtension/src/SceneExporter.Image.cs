@@ -1,10 +1,13 @@
+using System;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 
 using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.Display;
+using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
+using ESRI.ArcGIS.Output;
 
 namespace ZalroFen.MxExtension
 {
@@ -12,21 +15,51 @@ namespace ZalroFen.MxExtension
   {
     /// <summary>
     /// Draws the layer for bounds (map projection) into an image of imageSize through the host's
-    /// display and adds it to the package as a PNG file named fileName.
+    /// display and PNG export, and adds it to the package as a PNG file named fileName.
     /// </summary>
     private void SaveLayerImage(ILayer layer, string fileName, Size imageSize, BoundingBox bounds)
     {
       Projection proj = new Projection(((IGeoDataset)layer).SpatialReference as IProjectedCoordinateSystem, this._mapProj);
-      Bitmap image = new Bitmap(imageSize.Width, imageSize.Height);
-      Graphics g = Graphics.FromImage(image);
-      LayerRenderer.Draw(g, layer, proj.Inverse(bounds).GetEnvelope(), imageSize);
-      g.Dispose();
 
-      // The PNG goes through memory because the package's zip stream cannot seek.
-      MemoryStream png = new MemoryStream();
-      image.Save(png, ImageFormat.Png);
-      image.Dispose();
-      png.WriteTo(_package.AddNewFile(fileName));
+      // The export writes to disk, so the image goes through a temp file. That file is deleted
+      // afterwards, whether the export worked or not.
+      string tempFile = System.IO.Path.GetTempFileName();
+      IExport export = new ExportPNGClass();
+      try
+      {
+        export.ExportFileName = tempFile;
+        export.Resolution = 96;
+        IEnvelope pixelBounds = new EnvelopeClass();
+        pixelBounds.PutCoords(0, 0, imageSize.Width, imageSize.Height);
+        export.PixelBounds = pixelBounds;
+
+        tagRECT frame = new tagRECT();
+        frame.right = imageSize.Width;
+        frame.bottom = imageSize.Height;
+        IDisplay display = new SimpleDisplayClass();
+        display.DisplayTransformation.DeviceFrame = frame;
+        display.DisplayTransformation.VisibleBounds = proj.Inverse(bounds).GetEnvelope();
+        display.DisplayTransformation.Resolution = export.Resolution;
+
+        int hDC = export.StartExporting();
+        display.StartDrawing(hDC, (short)esriScreenCache.esriNoScreenCache);
+        layer.Draw(esriDrawPhase.esriDPGeography, display, null);
+        display.FinishDrawing();
+        export.FinishExporting();
+        export.Cleanup();
+
+        _package.CopyIntoPackage(tempFile, fileName);
+      }
+      finally
+      {
+        try
+        {
+          File.Delete(tempFile);
+        }
+        catch (Exception)
+        {
+        }
+      }
     }
   }
 }

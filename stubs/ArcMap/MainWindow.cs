@@ -286,7 +286,7 @@ namespace HostStandIn
     {
       MapClass map = (MapClass)_app.Doc.FocusMap;
       DisplayTransformationClass transform = (DisplayTransformationClass)_app.Display.DisplayTransformation;
-      transform.DeviceFrame = _view.ClientRectangle;
+      transform.DeviceFrame = new tagRECT { right = _view.ClientSize.Width, bottom = _view.ClientSize.Height };
       transform.VisibleBounds = map.Extent;
       IEnvelope bounds = transform.VisibleBounds;
       for (int i = map.LayerCount - 1; i >= 0; i--)
@@ -295,7 +295,7 @@ namespace HostStandIn
         {
           if (map.get_Layer(i).Visible)
           {
-            LayerRenderer.Draw(e.Graphics, map.get_Layer(i), bounds, _view.ClientSize);
+            LayerRenderer.Draw(e.Graphics, map.get_Layer(i), bounds, _view.ClientRectangle);
           }
         }
         catch (Exception ex)

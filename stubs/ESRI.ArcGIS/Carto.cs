@@ -27,6 +27,7 @@ namespace ESRI.ArcGIS.Carto
   {
     string Name { get; set; }
     bool Visible { get; set; }
+    void Draw(esriDrawPhase DrawPhase, IDisplay Display, ITrackCancel TrackCancel);
   }
 
   public interface IFeatureLayer : ILayer
@@ -196,6 +197,16 @@ namespace ESRI.ArcGIS.Carto
     public void RemoveExtension(int Index)
     {
       _extensions.RemoveAt(Index);
+    }
+
+    // The geography phase draws the layer on the display's surface over its visible bounds.
+    public void Draw(esriDrawPhase DrawPhase, IDisplay Display, ITrackCancel TrackCancel)
+    {
+      if (DrawPhase == esriDrawPhase.esriDPGeography)
+      {
+        DisplayTransformationClass transform = (DisplayTransformationClass)Display.DisplayTransformation;
+        LayerRenderer.Draw(((SimpleDisplayClass)Display).Graphics, this, transform.VisibleBounds, transform.Frame);
+      }
     }
   }
 
@@ -557,19 +568,18 @@ namespace ESRI.ArcGIS.Carto
   }
 
   // Draws a layer plainly into a device rectangle showing the map area bounds: points as dots,
-  // lines and polygon outlines in one colour each, selected features highlighted, rasters as
-  // grey levels, TINs as their triangle edges.
+  // lines and polygon outlines in one colour each, selected features highlighted, images in their
+  // colours, other rasters as grey levels, TINs as their triangle edges.
   public static class LayerRenderer
   {
     private static readonly Color Selected = Color.Cyan;
 
-    public static void Draw(Graphics g, ILayer layer, IEnvelope bounds, Size size)
+    public static void Draw(Graphics g, ILayer layer, IEnvelope bounds, Rectangle frame)
     {
-      if (bounds == null || bounds.IsEmpty || bounds.Width <= 0 || bounds.Height <= 0 || size.Width <= 0 || size.Height <= 0)
+      if (bounds == null || bounds.IsEmpty || bounds.Width <= 0 || bounds.Height <= 0 || frame.Width <= 0 || frame.Height <= 0)
       {
         return;
       }
-      Rectangle frame = new Rectangle(Point.Empty, size);
       Func<IPoint, PointF> device = p => DisplayTransformationClass.ToDevice(bounds, frame, p.X, p.Y);
       if (layer is FeatureLayerClass)
       {
@@ -581,7 +591,7 @@ namespace ESRI.ArcGIS.Carto
         PointF topLeft = device(raster.Extent.LowerLeft), bottomRight = device(raster.Extent.UpperRight);
         InterpolationMode mode = g.InterpolationMode;
         g.InterpolationMode = InterpolationMode.NearestNeighbor;
-        g.DrawImage(raster.GreyImage(), RectangleF.FromLTRB(topLeft.X, bottomRight.Y, bottomRight.X, topLeft.Y));
+        g.DrawImage(raster.Picture(), RectangleF.FromLTRB(topLeft.X, bottomRight.Y, bottomRight.X, topLeft.Y));
         g.InterpolationMode = mode;
       }
       else if (layer is ITinLayer)

@@ -102,11 +102,13 @@ namespace ESRI.ArcGIS.DataSourcesRaster
   }
 
   // One band of values over a north-up extent: an ESRI ASCII grid (heights), or band 0 (red) of
-  // an image placed by its world file. Cells outside the raster or holding NoData read as NaN.
+  // an image placed by its world file, which keeps its picture for drawing. Cells outside the
+  // raster or holding NoData read as NaN.
   public class RasterClass : IRaster2, IRasterProps, IRasterBandCollection, RasterDataset
   {
     private readonly float[] _values;
     private Bitmap _grey;
+    private Bitmap _picture;
 
     private RasterClass(float[] values, int width, int height, IEnvelope extent, object noData, ISpatialReference sr)
     {
@@ -257,8 +259,14 @@ namespace ESRI.ArcGIS.DataSourcesRaster
         double xmin = w[4] - w[0] / 2, ymax = w[5] - w[3] / 2;
         EnvelopeClass extent = new EnvelopeClass();
         extent.PutCoords(xmin, ymax + w[3] * height, xmin + w[0] * width, ymax);
-        return new RasterClass(values, width, height, extent, null, ReadPrj(path));
+        return new RasterClass(values, width, height, extent, null, ReadPrj(path)) { _picture = new Bitmap(image) };
       }
+    }
+
+    // An image in its own colours; a grid in grey levels.
+    internal Bitmap Picture()
+    {
+      return _picture ?? GreyImage();
     }
 
     // The values as grey levels from the lowest (black) to the highest (white); NaN is clear.

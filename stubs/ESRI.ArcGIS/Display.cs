@@ -1,5 +1,6 @@
 // Stand-in for the GIS host's API (Display), written from the add-in's callers.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -39,8 +40,25 @@ namespace ESRI.ArcGIS.Display
   {
   }
 
+  // A device rectangle in pixels; right and bottom lie just outside it.
+  public struct tagRECT
+  {
+    public int left;
+    public int top;
+    public int right;
+    public int bottom;
+  }
+
+  public enum esriScreenCache
+  {
+    esriNoScreenCache = -1
+  }
+
   public interface IDisplayTransformation
   {
+    IEnvelope VisibleBounds { get; set; }
+    tagRECT DeviceFrame { get; set; }
+    double Resolution { get; set; }
     double FromPoints(double dist);
   }
 
@@ -48,6 +66,8 @@ namespace ESRI.ArcGIS.Display
   {
     IDisplayTransformation DisplayTransformation { get; set; }
     int hWnd { get; }
+    void StartDrawing(int hDC, short cacheID);
+    void FinishDrawing();
     void SetSymbol(ISymbol sym);
     void DrawPolyline(IGeometry polylineGeometry);
   }
@@ -101,23 +121,28 @@ namespace ESRI.ArcGIS.Display
       Resolution = 96;
     }
 
-    public Rectangle DeviceFrame { get; set; }
+    public tagRECT DeviceFrame { get; set; }
 
-    public float Resolution { get; set; }
+    public double Resolution { get; set; }
+
+    internal Rectangle Frame
+    {
+      get { return Rectangle.FromLTRB(DeviceFrame.left, DeviceFrame.top, DeviceFrame.right, DeviceFrame.bottom); }
+    }
 
     public IEnvelope VisibleBounds
     {
       get
       {
         EnvelopeClass env = new EnvelopeClass();
-        if (_bounds.IsEmpty || DeviceFrame.Width <= 0 || DeviceFrame.Height <= 0)
+        if (_bounds.IsEmpty || Frame.Width <= 0 || Frame.Height <= 0)
         {
           return env;
         }
-        double scale = Math.Max(_bounds.Width / DeviceFrame.Width, _bounds.Height / DeviceFrame.Height);
+        double scale = Math.Max(_bounds.Width / Frame.Width, _bounds.Height / Frame.Height);
         scale = scale > 0 ? scale : 1;
         double cx = (_bounds.XMin + _bounds.XMax) / 2, cy = (_bounds.YMin + _bounds.YMax) / 2;
-        env.PutCoords(cx - scale * DeviceFrame.Width / 2, cy - scale * DeviceFrame.Height / 2, cx + scale * DeviceFrame.Width / 2, cy + scale * DeviceFrame.Height / 2);
+        env.PutCoords(cx - scale * Frame.Width / 2, cy - scale * Frame.Height / 2, cx + scale * Frame.Width / 2, cy + scale * Frame.Height / 2);
         return env;
       }
       set
@@ -129,19 +154,19 @@ namespace ESRI.ArcGIS.Display
     public double FromPoints(double dist)
     {
       IEnvelope visible = VisibleBounds;
-      return visible.IsEmpty ? dist : dist * Resolution / 72.0 * visible.Width / DeviceFrame.Width;
+      return visible.IsEmpty ? dist : dist * Resolution / 72.0 * visible.Width / Frame.Width;
     }
 
     public PointF FromMapPoint(double x, double y)
     {
-      return ToDevice(VisibleBounds, DeviceFrame, x, y);
+      return ToDevice(VisibleBounds, Frame, x, y);
     }
 
     public IPoint ToMapPoint(int x, int y)
     {
       IEnvelope visible = VisibleBounds;
       IPoint p = new PointClass();
-      p.PutCoords(visible.XMin + (x - DeviceFrame.X) * visible.Width / DeviceFrame.Width, visible.YMax - (y - DeviceFrame.Y) * visible.Height / DeviceFrame.Height);
+      p.PutCoords(visible.XMin + (x - Frame.X) * visible.Width / Frame.Width, visible.YMax - (y - Frame.Y) * visible.Height / Frame.Height);
       return p;
     }
 
@@ -151,26 +176,58 @@ namespace ESRI.ArcGIS.Display
     }
   }
 
-  // The host's map view display: Graphics is the surface the host is painting (set while it
-  // raises its draw events), Control the window that UpdateWindow repaints.
-  public class ScreenDisplayClass : IScreenDisplay
+  // The device contexts the stand-in hands out: its own handles for the surfaces being drawn on
+  // (an exported image), since a 64-bit pointer does not fit the API's int.
+  internal static class DeviceContexts
+  {
+    private static readonly Dictionary<int, Graphics> _open = new Dictionary<int, Graphics>();
+    private static int _last;
+
+    internal static int Open(Graphics graphics)
+    {
+      _open[++_last] = graphics;
+      return _last;
+    }
+
+    internal static Graphics Get(int hDC)
+    {
+      return _open[hDC];
+    }
+
+    internal static void Close(int hDC)
+    {
+      _open.Remove(hDC);
+    }
+  }
+
+  // A display that draws on the device context given to StartDrawing (Graphics while drawing).
+  public class SimpleDisplayClass : IDisplay
   {
     private ISymbol _symbol;
 
-    public ScreenDisplayClass()
+    public SimpleDisplayClass()
     {
       DisplayTransformation = new DisplayTransformationClass();
     }
 
     public IDisplayTransformation DisplayTransformation { get; set; }
 
-    public Control Control { get; set; }
-
     public Graphics Graphics { get; set; }
 
-    public int hWnd
+    public virtual int hWnd
     {
-      get { return Control == null ? 0 : Control.Handle.ToInt32(); }
+      get { return 0; }
+    }
+
+    public void StartDrawing(int hDC, short cacheID)
+    {
+      Graphics = DeviceContexts.Get(hDC);
+    }
+
+    public void FinishDrawing()
+    {
+      Graphics.Flush();
+      Graphics = null;
     }
 
     public void SetSymbol(ISymbol sym)
@@ -189,11 +246,23 @@ namespace ESRI.ArcGIS.Display
       }
       IEnvelope bounds = transform.VisibleBounds;
       PointF[] device = Enumerable.Range(0, points.PointCount).Select(i => points.get_Point(i))
-        .Select(p => DisplayTransformationClass.ToDevice(bounds, transform.DeviceFrame, p.X, p.Y)).ToArray();
+        .Select(p => DisplayTransformationClass.ToDevice(bounds, transform.Frame, p.X, p.Y)).ToArray();
       using (Pen pen = new Pen(line == null ? Color.Black : RgbColorClass.ToColor(line.Color), line == null ? 1f : (float)(line.Width * transform.Resolution / 72.0)))
       {
         Graphics.DrawLines(pen, device);
       }
+    }
+  }
+
+  // The host's map view display: Graphics is the surface the host is painting (set while it
+  // raises its draw events), Control the window that UpdateWindow repaints.
+  public class ScreenDisplayClass : SimpleDisplayClass, IScreenDisplay
+  {
+    public Control Control { get; set; }
+
+    public override int hWnd
+    {
+      get { return Control == null ? 0 : Control.Handle.ToInt32(); }
     }
 
     public void UpdateWindow()

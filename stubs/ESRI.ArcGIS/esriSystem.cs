@@ -27,6 +27,16 @@ namespace ESRI.ArcGIS.esriSystem
     esriDecimalDegrees = 10
   }
 
+  public enum esriDrawPhase
+  {
+    esriDPGeography = 1
+  }
+
+  // What a drawing is told to stop by; the stand-in's drawings run to their end.
+  public interface ITrackCancel
+  {
+  }
+
   public interface IClone
   {
     IClone Clone();

@@ -67,11 +67,17 @@ namespace ZalroFen.Tests
       return Library.GetLibraryPath(Path.Combine(new[] { FixedSettings.LibraryRoot }.Concat(path).ToArray()));
     }
 
-    // A 40 x 20 image with its world file over 200 x 100 m of the test area.
+    // A 40 x 20 image, red in its west half and blue in its east half, with its world file over
+    // 200 x 100 m of the test area.
     string Photo()
     {
       using (Bitmap image = new Bitmap(40, 20))
       {
+        using (Graphics g = Graphics.FromImage(image))
+        {
+          g.Clear(Color.Red);
+          g.FillRectangle(Brushes.Blue, 20, 0, 20, 20);
+        }
         image.Save(Path.Combine(_data, "photo.png"), ImageFormat.Png);
       }
       File.WriteAllText(Path.Combine(_data, "photo.pgw"), "5\n0\n0\n-5\n500002.5\n4000097.5\n");
@@ -214,6 +220,34 @@ namespace ZalroFen.Tests
       Assert.False(package.HasFile("photo.png"));
       Assert.Equal(new Size(40, 20), new Bitmap(package.GetFile(layers[6].ImageFile)).Size);
       package.Close();
+    }
+
+    [Fact]
+    public void ScreenshotsShowTheLayersInTheirColoursAtTheirPlaces()
+    {
+      ExportLayer photo = Settings(Add(Photo()));
+      photo.ImageType = ExportImageType.Screenshot;
+      photo.ImageSize = new Size(40, 20);
+      ExportLayer parcels = Settings(_parcels);
+      parcels.ExportType = ExportType.Image;
+      parcels.ImageType = ExportImageType.Screenshot;
+      parcels.ImageSize = new Size(50, 20);
+
+      Assert.Empty(Click(new ExportCommand()));
+
+      SceneFile file;
+      ScenePackage package = OpenPackage(out file);
+      SceneFileLayer[] layers = file.Maps.Cast<SceneFileMap>().Single().Layers.Cast<SceneFileLayer>().ToArray();
+      Bitmap parcelsImage = new Bitmap(new Bitmap(package.GetFile(layers.Single(l => l.Name == "parcels").ImageFile)));
+      Bitmap photoImage = new Bitmap(new Bitmap(package.GetFile(layers.Single(l => l.Name == "photo").ImageFile)));
+      package.Close();
+      Assert.Equal(Color.Red.ToArgb(), photoImage.GetPixel(10, 10).ToArgb());
+      Assert.Equal(Color.Blue.ToArgb(), photoImage.GetPixel(30, 10).ToArgb());
+      // 5 m a pixel: parcel alpha fills the west 100 m, beta the south half of the east 50 m.
+      Assert.NotEqual(0, parcelsImage.GetPixel(10, 10).A);
+      Assert.Equal(0, parcelsImage.GetPixel(30, 10).A);
+      Assert.NotEqual(0, parcelsImage.GetPixel(45, 15).A);
+      Assert.Equal(0, parcelsImage.GetPixel(45, 5).A);
     }
 
     [Fact]

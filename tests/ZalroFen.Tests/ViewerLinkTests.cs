@@ -200,7 +200,7 @@ namespace ZalroFen.Tests
       using (Graphics graphics = Graphics.FromImage(bitmap))
       {
         DisplayTransformationClass transform = (DisplayTransformationClass)_app.Display.DisplayTransformation;
-        transform.DeviceFrame = new Rectangle(0, 0, 200, 200);
+        transform.DeviceFrame = new tagRECT { right = 200, bottom = 200 };
         transform.VisibleBounds = _first.Extent;
         _app.Display.Graphics = graphics;
         _first.FireAfterDraw(_app.Display, esriViewDrawPhase.esriViewForeground);
