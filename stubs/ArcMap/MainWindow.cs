@@ -281,21 +281,22 @@ namespace HostStandIn
       ShowTitle();
     }
 
-    // The focus map's visible layers, bottom layer first, then AfterDraw in the foreground phase.
+    // The focus map's visible layers on the display, bottom layer first, then AfterDraw in the
+    // foreground phase.
     private void PaintMap(object sender, PaintEventArgs e)
     {
       MapClass map = (MapClass)_app.Doc.FocusMap;
-      DisplayTransformationClass transform = (DisplayTransformationClass)_app.Display.DisplayTransformation;
+      IDisplayTransformation transform = _app.Display.DisplayTransformation;
       transform.DeviceFrame = new tagRECT { right = _view.ClientSize.Width, bottom = _view.ClientSize.Height };
       transform.VisibleBounds = map.Extent;
-      IEnvelope bounds = transform.VisibleBounds;
+      _app.Display.Graphics = e.Graphics;
       for (int i = map.LayerCount - 1; i >= 0; i--)
       {
         try
         {
           if (map.get_Layer(i).Visible)
           {
-            LayerRenderer.Draw(e.Graphics, map.get_Layer(i), bounds, _view.ClientRectangle);
+            map.get_Layer(i).Draw(esriDrawPhase.esriDPGeography, _app.Display, null);
           }
         }
         catch (Exception ex)
@@ -303,7 +304,6 @@ namespace HostStandIn
           Console.Error.WriteLine("Cannot draw " + map.get_Layer(i).Name + ": " + ex.Message);
         }
       }
-      _app.Display.Graphics = e.Graphics;
       MxDocument.Raise(() => map.FireAfterDraw(_app.Display, esriViewDrawPhase.esriViewForeground));
       _app.Display.Graphics = null;
     }

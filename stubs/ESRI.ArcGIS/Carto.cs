@@ -570,7 +570,7 @@ namespace ESRI.ArcGIS.Carto
   // Draws a layer plainly into a device rectangle showing the map area bounds: points as dots,
   // lines and polygon outlines in one colour each, selected features highlighted, images in their
   // colours, other rasters as grey levels, TINs as their triangle edges.
-  public static class LayerRenderer
+  internal static class LayerRenderer
   {
     private static readonly Color Selected = Color.Cyan;
 
