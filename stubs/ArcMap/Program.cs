@@ -17,6 +17,9 @@ namespace HostStandIn
     [STAThread]
     public static void Main(string[] args)
     {
+      // Mono's X input method support is not safe while the export's progress window runs on its
+      // own thread; it is turned off before the first window is made.
+      Environment.SetEnvironmentVariable("MONO_WINFORMS_XIM_STYLE", "disabled");
       Install(AppDomain.CurrentDomain.BaseDirectory);
       Application.EnableVisualStyles();
       string document = Array.Find(args, a => a.EndsWith(DocumentExtension, StringComparison.OrdinalIgnoreCase));
