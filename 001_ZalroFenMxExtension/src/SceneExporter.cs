@@ -1062,8 +1062,15 @@ namespace ZalroFen.MxExtension
           imageBounds = _terrainBounds;
         }
 
+        // A clipped screenshot's size is scaled by the clip's share of the layer, in the layer's own coordinates.
+        IEnvelope clipRegion = null;
+        if (this._map.ClipToTerrain && this._map.TerrainLayer != null)
+        {
+          clipRegion = new Projection(((IGeoDataset)layer.Layer).SpatialReference as IProjectedCoordinateSystem, this._mapProj).Inverse(imageBounds).GetEnvelope();
+        }
+
         layerImageFile = _package.GetUniqueName(layer.Name, ".png");
-        this.SaveLayerImage(layer.Layer, layerImageFile, layer.ImageSize, imageBounds);
+        this.SaveLayerImage(layer.Layer, layerImageFile, Util.GetLayerImageSize(layer, clipRegion), imageBounds);
       }
       else
       {

@@ -162,6 +162,7 @@ namespace ZalroFen.Tests
       spots.Settings.ModelOffset.Z = 1;
       ExportLayer dem = Settings(_dem);
       dem.ImageType = ExportImageType.Screenshot;
+      dem.UseRasterSize = false;
       dem.ImageSize = new Size(60, 40);
       ExportLayer photo = Settings(Add(Photo()));
       photo.ImageType = ExportImageType.Copy;
@@ -227,7 +228,7 @@ namespace ZalroFen.Tests
     {
       ExportLayer photo = Settings(Add(Photo()));
       photo.ImageType = ExportImageType.Screenshot;
-      photo.ImageSize = new Size(40, 20);
+      photo.ImageSize = new Size(80, 40); // not chosen: a raster takes its own size by default
       ExportLayer parcels = Settings(_parcels);
       parcels.ExportType = ExportType.Image;
       parcels.ImageType = ExportImageType.Screenshot;
@@ -241,6 +242,7 @@ namespace ZalroFen.Tests
       Bitmap parcelsImage = new Bitmap(new Bitmap(package.GetFile(layers.Single(l => l.Name == "parcels").ImageFile)));
       Bitmap photoImage = new Bitmap(new Bitmap(package.GetFile(layers.Single(l => l.Name == "photo").ImageFile)));
       package.Close();
+      Assert.Equal(new Size(40, 20), photoImage.Size);
       Assert.Equal(Color.Red.ToArgb(), photoImage.GetPixel(10, 10).ToArgb());
       Assert.Equal(Color.Blue.ToArgb(), photoImage.GetPixel(30, 10).ToArgb());
       // 5 m a pixel: parcel alpha fills the west 100 m, beta the south half of the east 50 m.
