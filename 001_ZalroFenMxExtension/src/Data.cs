@@ -127,10 +127,9 @@ namespace ZalroFen.MxExtension
             {
                 filter = CreateSpatialQuery(bounds);
             }
-            // The result is read from SelectionSet.Count, so the cursor produced by this search
-            // has no effect on the returned number.
+            // The features the search finds are counted, so a filter restricts the result.
             selection.SelectionSet.Search(filter, true, out cursor);
-            return selection.SelectionSet.Count;
+            return CountRecords(cursor);
         }
         /// <summary>
         /// IEnumIDs.Next returns a negative value at the end, which ends the loop. IDs are stored

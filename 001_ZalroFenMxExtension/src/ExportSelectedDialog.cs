@@ -152,7 +152,8 @@ namespace ZalroFen.MxExtension {
             }
           }
         }
-      } catch (Exception) {
+      } catch (Exception ex) {
+        Util.ShowError(this, ex);
       } finally {
         ExportProgressWindow.CloseInstance();
       }

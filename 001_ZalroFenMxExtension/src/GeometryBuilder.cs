@@ -157,7 +157,7 @@ namespace ZalroFen.MxExtension
                 IPoint ipnt;
                 ipnt = null;
 
-                // When requested, a polygon is reduced to its centroid. Otherwise the copied shape
+                // When requested, a polygon is reduced to its centroid. Otherwise the clipped copy
                 // is used as a point.
                 if (useCentroidOfPoly)
                 {
@@ -174,7 +174,7 @@ namespace ZalroFen.MxExtension
                 }
                 else
                 {
-                    pt = (IPoint)feature.ShapeCopy;
+                    pt = (IPoint)shapeCopy;
                 }
                 geom = new Geometry();
                 geom.Points.Add(new Vertex(pt.X + settsModOffset.X, pt.Y + settsModOffset.Y, pt.Z + settsModOffset.Z));

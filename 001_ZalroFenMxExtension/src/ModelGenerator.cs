@@ -306,10 +306,8 @@ namespace ZalroFen.MxExtension {
                         }
                     }  else {
                         // Offsets this geometry's face indices past the vertices already
-                        // collected, so all geometries share one vertex list. The offset is a
-                        // ushort: once allPts passes 65535 vertices the cast and the additions
-                        // wrap and faces point at wrong vertices.
-                        IncrementFaceIndices(faces, (ushort)allPts.Count);
+                        // collected, so all geometries share one vertex list.
+                        IncrementFaceIndices(faces, allPts.Count);
                         allPts.AddRange(pts);
 
                         if (matFaces.ContainsKey(geometry.Material) == false) {
@@ -390,10 +388,9 @@ namespace ZalroFen.MxExtension {
                     // ignored.
                     SetZCoords(points);
 
-                    // The lookup relies on the material having been registered under this file in
-                    // the loop above. It throws if the feature's settings name a file that was not
-                    // registered, and the key is not lowercased as AddModelMaterial stores it.
-                    modelFile = _modelNames[settings2.ModelFile];
+                    // The feature's model file (its attribute for a model-attribute layer) gets
+                    // the material registered for it, registering it if the loop above did not.
+                    modelFile = AddModelMaterial(_layer.GetModelFile(feature));
                     ModelMesh mesh = new ModelMesh(layerID);
                     ModelSubmesh submesh = new ModelSubmesh();
                     submesh.Material = modelFile;
@@ -525,6 +522,8 @@ namespace ZalroFen.MxExtension {
                     filename = Path.GetFileName(filename);
                 }
                 AddModelMaterial(matName, filename);
+                // Looked up above by the file as given, so it is found again under that key.
+                _modelNames[modelFile.ToLower()] = matName;
             }
 
             return matName;
@@ -592,11 +591,11 @@ namespace ZalroFen.MxExtension {
             return bounds;
         }
 
-        private void IncrementFaceIndices(List<ModelFace> faces, ushort delta) {
+        private void IncrementFaceIndices(List<ModelFace> faces, int delta) {
             foreach (ModelFace face in faces) {
-                face.A = (ushort)(face.A + delta);
-                face.B = (ushort)(face.B + delta);
-                face.C = (ushort)(face.C + delta);
+                face.A = face.A + delta;
+                face.B = face.B + delta;
+                face.C = face.C + delta;
             }
         }
 

@@ -253,9 +253,10 @@ namespace ZalroFen.MxExtension
                 xdoc.XmlResolver = null;
                 xdoc.Load(modelFile);                
 
-                // Only image paths under library_images are followed and rewritten.
+                // Only image paths under library_images are followed and rewritten; names are
+                // matched by their local part, so a model declaring its namespace matches too.
                 foreach (XmlElement e in xdoc.SelectNodes(
-                    "descendant::library_images/image/init_from"))
+                    "descendant::*[local-name()='library_images']/*[local-name()='image']/*[local-name()='init_from']"))
                 {
                     name = Path.GetFullPath(e.InnerText);
 					CopyResource(name);

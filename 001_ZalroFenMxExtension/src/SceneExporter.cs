@@ -245,6 +245,7 @@ namespace ZalroFen.MxExtension
     {
       this._package = null;
       this._file = null;
+      this._cancelled = false;
       this._exportedIDs = new Dictionary<ExportLayer, List<uint>>();
 
       this._scene = scene;
@@ -371,7 +372,14 @@ namespace ZalroFen.MxExtension
         layer.Export = true;
 
         OnProgressUpdate(new ProgressUpdateEventArgs(-1, 0, layer.Name));
-        this._map = this._scene.Maps.GetMapWithLayer(layer);
+        // The terrain grid was built for the map exported or updated last; another map builds its
+        // own below.
+        ExportMap map = this._scene.Maps.GetMapWithLayer(layer);
+        if (map != this._map)
+        {
+          this._terrainBounds = new BoundingBox();
+        }
+        this._map = map;
 
         if (_scene.CopyData)
         {

@@ -319,7 +319,8 @@ namespace ZalroFen.Tests
       Directory.CreateDirectory(Path.Combine(_data, "tex"));
       File.Copy(Path.Combine(FixedSettings.LibraryRoot, "Models", "Wood.jpg"), Path.Combine(_data, "tex", "Bark.jpg"));
       File.WriteAllText(Path.Combine(_data, "Post.dae"), File.ReadAllText(Path.Combine(FixedSettings.LibraryRoot, "Models", "Tree.dae"))
-        .Replace("<init_from>Wood.jpg</init_from>", "<init_from>tex/Bark.jpg</init_from>"));
+        .Replace("<init_from>Wood.jpg</init_from>", "<init_from>tex/Bark.jpg</init_from>")
+        .Replace("<COLLADA ", "<COLLADA xmlns=\"http://www.collada.org/2005/11/COLLADASchema\" "));
       Settings(_spots).Settings.ModelFile = Path.Combine(_data, "Post.dae");
       ILayer crates = Add("spots.shp");
       crates.Name = "crates";
@@ -337,7 +338,7 @@ namespace ZalroFen.Tests
       foreach (string name in new[] { "Mountains.xml", "Mountains_up.jpg", "Brick.jpg", "Bark.jpg", "Crate.3ds", "Wood.jpg" })
         Assert.True(package.HasFile(name), name);
       Assert.Contains("texture Brick.jpg", Text(package, "Layers_parcels_0_Top.material"));
-      Assert.Equal("Bark.jpg", Xml(package, "Post.dae").Descendants("init_from").First().Value);
+      Assert.Equal("Bark.jpg", Xml(package, "Post.dae").Descendants().First(e => e.Name.LocalName == "init_from").Value);
       Assert.Contains("<init_from>Post.dae</init_from>", Text(package, layers[1].ModelFilePrefix + "_00000000.dae"));
       Assert.Contains("Brick.jpg</init_from>", Text(package, layers[0].ModelFilePrefix + "_00000000.dae"));
       MemoryStream crate = new MemoryStream();
@@ -354,12 +355,18 @@ namespace ZalroFen.Tests
       Settings(_roads);
       Settings(_spots).Settings.ModelFile = InLibrary("Models", "Tree.dae");
       List<string> listed = new List<string>();
+      // With no folder for the package the export fails, and the dialog says so.
+      Assert.Contains("DirectoryNotFoundException", ExportSelected(listed).Single());
+      listed.Clear();
       Directory.CreateDirectory(Path.GetDirectoryName(_scene.ExportFileName));
-      ExportSelected(listed);
+      Assert.Empty(ExportSelected(listed));
       Assert.Equal(new[] { "parcels 0 False", "roads 0 False", "spots 0 False" }, listed);
       Assert.True(File.Exists(_scene.ExportFileName));
 
       ((IFeatureSelection)_parcels).SelectionSet.Add(1);
+      // A clip box counts only the selected features inside it: beta lies east of this one.
+      Assert.Equal(0, ArcUtil.CountSelectedFeatures((IFeatureLayer)_parcels, new BoundingBox(500000, 4000000, 0, 500150, 4000150, 0)));
+      Assert.Equal(1, ArcUtil.CountSelectedFeatures((IFeatureLayer)_parcels));
       parcels.Settings.Top.Height = 20;
       ZalroFenMessenger viewer = new ZalroFenMessenger(MessengerTests.FreePort());
       ReloadFeaturesEventArgs reload = null;
@@ -368,7 +375,7 @@ namespace ZalroFen.Tests
       {
         MessengerTests.WaitFor(() => viewer.Connect(ZalroFenExtension.GetInstance(_app).Messenger.ServerPipeName));
         listed.Clear();
-        ExportSelected(listed);
+        Assert.Empty(ExportSelected(listed));
         MessengerTests.WaitFor(() => reload != null);
       }
       finally
@@ -391,10 +398,10 @@ namespace ZalroFen.Tests
     }
 
     // Runs Export Selected and presses Export on its dialog, noting each listed layer, its
-    // selection count and whether it came checked.
-    void ExportSelected(List<string> listed)
+    // selection count and whether it came checked; gives the messages shown.
+    List<string> ExportSelected(List<string> listed)
     {
-      Assert.Empty(Click(new ExportSelectedCommand(), (form, text) =>
+      return Click(new ExportSelectedCommand(), (form, text) =>
       {
         if (text != null)
           return "OK";
@@ -403,7 +410,7 @@ namespace ZalroFen.Tests
         if (list.CheckedItems.Count == 0)
           list.Items[0].Checked = true;
         return "Export";
-      }));
+      });
     }
 
     [Fact]
