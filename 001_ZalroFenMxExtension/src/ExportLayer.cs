@@ -88,7 +88,7 @@ namespace ZalroFen.MxExtension
     {
       ExportLayer copy = new ExportLayer(_layer);
 
-      copy.ShapeType = this.ShapeType;
+      copy.ShapeType = this._shapeType;
       copy.Export = this.Export;
       copy.ExportType = this.ExportType;
       copy.ImageSize = this.ImageSize;
@@ -616,7 +616,8 @@ namespace ZalroFen.MxExtension
       }
       Bitmap bmp = new Bitmap(width, height, PixelFormat.Format32bppArgb);
       Graphics g = Graphics.FromImage(bmp);
-      g.FillRectangle(new SolidBrush(Color.FromArgb(0, 255, 255, 255)), 0, 0, width, height);
+      using (SolidBrush brush = new SolidBrush(Color.FromArgb(0, 255, 255, 255)))
+        g.FillRectangle(brush, 0, 0, width, height);
       g.Dispose();
       return bmp;
     }

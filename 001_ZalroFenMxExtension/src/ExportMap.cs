@@ -206,8 +206,8 @@ namespace ZalroFen.MxExtension
             {
                 _map = value;
                 // The extent is only built the first time a map is assigned, so a later map keeps
-                // the earlier extent.
-                if (_exportExtent == null)
+                // the earlier extent; assigning no map builds none.
+                if (_exportExtent == null && _map != null)
                 {
                     _exportExtent = new BoundingBox(((IActiveView)_map).FullExtent);
                 }

@@ -94,9 +94,12 @@ namespace ZalroFen.MxExtension
                 }
                 if (expMap == null)
                 {
-                    // A map with no saved settings gets new settings under the lowest free ID;
-                    // these have no scene set and Export off.
-                    expMap = new ExportMap(map, GetUniqueMapID());
+                    // A map with no saved settings gets new settings under the lowest ID that
+                    // neither the entries added so far nor the saved ones hold; these have no
+                    // scene set and Export off.
+                    uint id = GetUniqueMapID();
+                    while (maps.Exists(m => m.ID == id) || GetByID(id) != null) id++;
+                    expMap = new ExportMap(map, id);
                 }
 
                 Add(expMap);

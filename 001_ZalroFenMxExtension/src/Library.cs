@@ -124,12 +124,11 @@ namespace ZalroFen.MxExtension
         }
 
         /// <summary>
-        /// A relative path without the prefix still has LibPathKey.Length characters removed from
-        /// its start.
+        /// Only the LibPathKey prefix is removed; any other path is returned as it is.
         /// </summary>
         public static string GetNicePath(string libFileName)
         {
-            if (IsLibraryPath(libFileName))
+            if (IsLibraryPath(libFileName) && libFileName.StartsWith(LibPathKey))
                 return libFileName.Substring(Library.LibPathKey.Length);
             return libFileName;
         }

@@ -30,7 +30,7 @@ namespace ZalroFen.MxExtension {
       _parameters = new List<LibraryMaterialParameter>();
       _referencedFiles = new List<string>();
       // Called again after the base constructor because the lists are only created after
-      // base(location) has run; it also re-clears _parameters and _thumbnailParameter.
+      // base(location) has run; it also re-clears the lists and _thumbnailParameter.
       SetLocation(location);
     }
 
@@ -202,9 +202,12 @@ namespace ZalroFen.MxExtension {
         } else {
           _materialType = LibraryMaterialType.Image;
         }
-        // A new location discards parameters and the thumbnail parameter; _loaded is not reset.
+        // A new location discards parameters, referenced files and the thumbnail parameter, and
+        // the material is loaded again from its new files on first access.
         _parameters = new List<LibraryMaterialParameter>();
+        _referencedFiles = new List<string>();
         _thumbnailParameter = null;
+        _loaded = false;
       } 
     }
 
