@@ -117,6 +117,7 @@ namespace ZalroFen.MxExtension
 					// Quotes and line breaks are replaced so each value stays one quoted field on
 					// one line.
 					s = s.Replace ("\"", "&quot;");
+					s = s.Replace ("\r\n", "<br>");
 					s = s.Replace ("\n", "<br>");
 					if (first)
 					{

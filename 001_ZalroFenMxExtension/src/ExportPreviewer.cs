@@ -269,6 +269,7 @@ namespace ZalroFen.MxExtension
 			while (cursor.NextFeature() != null) {
 				cursor.DeleteFeature();
 			}
+			ArcUtil.ReleaseComObject(cursor);
 			cursor = null;
 		}
 

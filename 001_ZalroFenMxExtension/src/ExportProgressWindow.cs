@@ -36,7 +36,8 @@ namespace ZalroFen.MxExtension
         {
             if (_instance != null)
             {
-                _instance.Close();
+                // Closed on the thread that owns it.
+                _instance.Invoke(new MethodInvoker(_instance.Close));
                 _instance = null;
             }
             _instanceLoaded = false;
@@ -74,9 +75,12 @@ namespace ZalroFen.MxExtension
         private static void ShowProc(object info)
         {
             WindowStartInfo startInfo = (WindowStartInfo)info;
-            _instance = new ExportProgressWindow(startInfo.Exporter);
+            ExportProgressWindow window = new ExportProgressWindow(startInfo.Exporter);
+            _instance = window;
             _instance.FormClosed += new FormClosedEventHandler(Instance_FormClosed);
             _instance.ShowDialog(startInfo.Owner);
+            // Disposed here, once closed, on the thread that created it.
+            window.Dispose();
         }
 
         /// <summary>

@@ -71,6 +71,7 @@ namespace ZalroFen.MxExtension
             // gets settings to work on.
             ExportSelectedDialog exSel = new ExportSelectedDialog(GetSceneSettings(true));
             exSel.ShowDialog(AppWindow);
+            exSel.Dispose();
         }
 
         public override bool Enabled

@@ -84,6 +84,7 @@ namespace ZalroFen.MxExtension
     {
       AboutWindow dlg = new AboutWindow();
       dlg.ShowDialog(AppWindow);
+      dlg.Dispose();
     }
 
     public override bool Enabled { get { return true; } }

@@ -160,6 +160,7 @@ namespace ZalroFen.MxExtension {
                 width = (int)(maxSize * ratio);
               }
               image = ImageUtil.ResizeImage(fullsize, width, height);
+              fullsize.Dispose();
             } else {
               image = fullsize;
             }

@@ -71,6 +71,7 @@ namespace ZalroFen.MxExtension
             {
                 Util.ShowError(this.AppWindow, ex);
             }
+            esw.Dispose();
         }
 
         public override string Caption

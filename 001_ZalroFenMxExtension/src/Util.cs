@@ -388,7 +388,8 @@ namespace ZalroFen.MxExtension
         {
             Bitmap img = new Bitmap(width, height, PixelFormat.Format24bppRgb);
             Graphics gr = Graphics.FromImage(img);
-            gr.FillRectangle(new SolidBrush(color), new Rectangle(0, 0, width, height));
+            using (SolidBrush brush = new SolidBrush(color))
+                gr.FillRectangle(brush, new Rectangle(0, 0, width, height));
             gr.Dispose();
             return img;
         }
