@@ -122,21 +122,26 @@ namespace ZalroFen.Shared
                 _messenger.MessageSent += Messenger_MessageSent;
                 _messenger.ClientConnected += Messenger_ClientConnected;
                 _messenger.ClientDisconnected += Messenger_ClientDisconnected;
+                this.Text = "Listening on " + _messenger.ServerPipeName;
             }
-            // Dereferences _messenger even though the block above allows it to be null.
-            this.Text = "Listening on " + _messenger.ServerPipeName;
         }
 
         private void ListClients()
         {
+            if (_messenger == null)
+                return;
             lstClients.BeginUpdate();
             lstClients.Items.Clear();
             ListViewItem lvi;
-            foreach (MessengerClient client in _messenger.Clients)
+            // Locked, as the messenger's thread adds and removes clients.
+            lock (_messenger.Clients)
             {
-                lvi = lstClients.Items.Add(client.Name);
-                lvi.SubItems.Add(client.LastReceivedTime.ToShortTimeString());
-                lvi.SubItems.Add(client.LastSentTime.ToShortTimeString());
+                foreach (MessengerClient client in _messenger.Clients)
+                {
+                    lvi = lstClients.Items.Add(client.Name);
+                    lvi.SubItems.Add(client.LastReceivedTime.ToShortTimeString());
+                    lvi.SubItems.Add(client.LastSentTime.ToShortTimeString());
+                }
             }
             lstClients.EndUpdate();
         }
@@ -197,7 +202,8 @@ namespace ZalroFen.Shared
 
         private void btnTest_Click(object sender, EventArgs e)
         {
-            _messenger.SendMessage(new Message(MessageType.KeepAlive));
+            if (_messenger != null)
+                _messenger.SendMessage(new Message(MessageType.KeepAlive));
         }
 
         delegate void LogInvoker(string message);

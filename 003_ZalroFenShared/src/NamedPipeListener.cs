@@ -35,10 +35,9 @@ namespace ZalroFen.Shared
 
     public void Stop()
     {
+      _pipe.Close();
       if (_listenThread != null)
       {
-        _pipe.Close();
-
         int count = 0;
 
         // Waits up to about one second (100 x 10 ms) for the listen thread to exit before aborting

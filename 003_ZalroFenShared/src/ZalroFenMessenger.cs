@@ -33,8 +33,8 @@ namespace ZalroFen.Shared
 		}
 
 		/// <summary>
-		/// The result is not numeric, so StartListen (which parses the name as a port) cannot use
-		/// it; only a messenger built with a numeric name can listen.
+		/// A random port number in the dynamic range, leaving room for StartListen's scan of the
+		/// next 9 ports.
 		/// </summary>
 		private static string GetRandomPipeName()
 		{
@@ -42,7 +42,7 @@ namespace ZalroFen.Shared
 			{
 				_rand = new Random();
 			}
-			return "3DMessengerPipe" + _rand.Next().ToString();
+			return _rand.Next(49152, 65527).ToString();
 		}
 		
 		/// <summary>
@@ -74,7 +74,7 @@ namespace ZalroFen.Shared
 		{
 			get
 			{
-				foreach (MessengerClient client in _clients)
+				foreach (MessengerClient client in CopyClients())
 				{
 					if (client.Connected)
 						return true;
@@ -119,7 +119,7 @@ namespace ZalroFen.Shared
 			get 
 			{
 				List<string> clientNames = new List<string>();
-				foreach (MessengerClient client in _clients)
+				foreach (MessengerClient client in CopyClients())
 				{
 					clientNames.Add(client.Name);
 				}
@@ -189,8 +189,9 @@ namespace ZalroFen.Shared
 		public bool Connect(string pipeName)
 		{
 			// The server thread also drives reading for outgoing connections, so it has to be
-			// running before connecting; calling this restarts it.
-			StartServerThread();
+			// running before connecting; a running one (listening or not) is kept.
+			if (_serverThread == null)
+				StartServerThread();
 
 			if (!IsConnected(pipeName))
 				return ConnectClient(pipeName);
@@ -242,7 +243,7 @@ namespace ZalroFen.Shared
 		/// <returns></returns>
 		private MessengerClient GetClient(string pipeName)
 		{
-			foreach (MessengerClient client in _clients)
+			foreach (MessengerClient client in CopyClients())
 			{
 				if (client.Name == pipeName) 
 					return client;
@@ -268,7 +269,7 @@ namespace ZalroFen.Shared
 		public void DisconnectAllClients()
 		{
 			// Iterates a copy because DisconnectClient queues removals from _clients.
-			foreach (MessengerClient client in new List<MessengerClient>(_clients))
+			foreach (MessengerClient client in CopyClients())
 			{
 				DisconnectClient(client, true);
 			}
@@ -411,6 +412,18 @@ namespace ZalroFen.Shared
 			}
 		}
 
+		/// <summary>
+		/// A copy taken under the lock, so other threads may add or remove clients while it is
+		/// iterated.
+		/// </summary>
+		private List<MessengerClient> CopyClients()
+		{
+			lock (_clients)
+			{
+				return new List<MessengerClient>(_clients);
+			}
+		}
+
 		#endregion
 		#region "send message" helpers
 
@@ -420,7 +433,7 @@ namespace ZalroFen.Shared
 			List<MessengerClient> removeclients = new List<MessengerClient>();
 			
 			// send the message to all connected clients
-			foreach (MessengerClient client in _clients)
+			foreach (MessengerClient client in CopyClients())
 			{
 				try
 				{
@@ -551,23 +564,23 @@ namespace ZalroFen.Shared
 						if (_listener != null && _listener.Pending())
 						{
 							MessengerClient connectedClient = new TcpMessengerClient(_listener.AcceptTcpClient());
-							// Added without taking the lock, unlike the other writers to _clients.
-							_clients.Add(connectedClient);
+							lock (_clients)
+							{
+								_clients.Add(connectedClient);
+							}
 							OnClientConnected(EventArgs.Empty);
 						}
 
 						// Loop through all clients, reading messages and invoking any events
-						lock (_clients)
+						// A copy is iterated, and the lock is not held while the events run, so
+						// their handlers (and the threads they wait for) can add, remove or send to
+						// clients during dispatch.
+						foreach (MessengerClient client in CopyClients())
 						{
-							// A copy is iterated so event handlers can add or remove clients
-							// during dispatch.
-							foreach (MessengerClient client in new List<MessengerClient>(_clients))
+							if (client.HasMessage())
 							{
-								if (client.HasMessage())
-								{
-									Message message = client.GetMessage();
-									ProcessMessage(client, message);
-								}
+								Message message = client.GetMessage();
+								ProcessMessage(client, message);
 							}
 						}
 					}
@@ -575,9 +588,10 @@ namespace ZalroFen.Shared
 					{
 						throw;
 					}
-					catch (MessengerClientWriteException)
+					catch (Exception)
 					{
-
+						// A failed write, a message that does not parse or a throwing event
+						// handler drops that message only; the loop goes on.
 					}
 					// The 1 ms sleep keeps the polling loop from spinning a core at full speed.
 					Thread.Sleep(1);
@@ -589,7 +603,7 @@ namespace ZalroFen.Shared
 
 			// the thread is ending, so clean up the shared resources
 			OnClientDisconnected(EventArgs.Empty);
-			// Reached once the loop ends or any exception other than a write failure escapes it.
+			// Reached once the loop ends.
 			if (_listener != null)
 			{
 				try

@@ -30,7 +30,7 @@ namespace ZalroFen.Tests
     [Fact]
     public void TwoMessengersOverLoopbackExchangeEveryMessageKind()
     {
-      ZalroFenMessenger server = new ZalroFenMessenger(FreePort());
+      ZalroFenMessenger server = new ZalroFenMessenger();
       ZalroFenMessenger viewer = new ZalroFenMessenger(FreePort());
       try
       {
@@ -53,6 +53,8 @@ namespace ZalroFen.Tests
         viewer.ViewConeAcknowledged += (s, e) => acknowledged = true;
         viewer.MessageReceived += (s, e) => { lock (viewerReceived) viewerReceived.Add(e.Message.Type); };
 
+        // A message without its value is dropped; the ones after it still arrive.
+        viewer.SendMessage(new Message(MessageType.ActiveMapChanged));
         viewer.SendActiveMapChanged(4);
         viewer.SendLayerVisibilityChanged(9, true);
         viewer.SendSettingChanged("LinkViewer", "true");
@@ -71,6 +73,13 @@ namespace ZalroFen.Tests
         foreach (MessengerClient client in server.Clients)
           server.SendViewConeAcknowledged(client);
         WaitFor(() => acknowledged);
+
+        // Connecting out (here to nobody) while listening keeps the listener on its port.
+        string port = server.ServerPipeName;
+        server.Connect(FreePort());
+        viewer.SendMessage(new Message(MessageType.KeepAlive));
+        WaitFor(() => { lock (viewerReceived) return viewerReceived.FindAll(t => t == MessageType.KeepAliveAck).Count == 2; });
+        Assert.Equal(port, server.ServerPipeName);
       }
       finally
       {
@@ -100,6 +109,8 @@ namespace ZalroFen.Tests
         Assert.Equal((uint)8, new LayerChangedMessage(accepted.GetMessage()).LayerID);
 
         Assert.False(new NamedPipeMessengerClient(name + "x").Connect(name + "nobody"));
+        listener.Stop();
+        Assert.False(listener.Pipe.Connected);
       }
       finally
       {

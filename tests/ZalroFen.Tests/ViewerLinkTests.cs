@@ -358,6 +358,13 @@ namespace ZalroFen.Tests
       command.OnClick();
       Application.OpenForms.OfType<MessengerWindow>().Single().Close();
       Assert.False(command.Checked);
+
+      // Without a messenger the window opens and its Test button does nothing.
+      using (MessengerWindow alone = new MessengerWindow(null))
+      {
+        alone.Show();
+        ((Button)alone.Controls["btnTest"]).PerformClick();
+      }
     }
   }
 }
