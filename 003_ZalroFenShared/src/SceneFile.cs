@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.IO;
 using System.Diagnostics;
@@ -145,8 +146,8 @@ namespace ZalroFen.Shared
       AddTextNode (root, "Author", _author);
       AddTextNode (root, "Description", _description);
       AddTextNode (root, "Background", _background);
-      AddTextNode (root, "BackgroundOffset", _backgroundOffset.ToString ());
-      AddTextNode (root, "ZScale", _zscale.ToString ());
+      AddTextNode (root, "BackgroundOffset", _backgroundOffset.ToString (CultureInfo.InvariantCulture));
+      AddTextNode (root, "ZScale", _zscale.ToString (CultureInfo.InvariantCulture));
 
       // Optional sections are written only when they hold data, and Load keeps its defaults when
       // they are absent.
@@ -194,9 +195,9 @@ namespace ZalroFen.Shared
       doc.XmlResolver = null;
       doc.Load (stream);
 
-      // Only the first child is checked; a file starting with an XML declaration or comment is not
-      // recognised as a scene and leaves every field unchanged.
-      XmlNode sceneNode = doc.FirstChild;
+      // Only the root element is checked; a file whose root is not Scene leaves every field
+      // unchanged.
+      XmlNode sceneNode = doc.DocumentElement;
       if (sceneNode.NodeType == XmlNodeType.Element &&
           sceneNode.Name == "Scene")
       {
@@ -211,8 +212,8 @@ namespace ZalroFen.Shared
         _background = GetChildText (root, "Background", "Mountains");
         // Defaults apply only when the element is missing; a present but unparsable value makes
         // TryParse set 0.
-        float.TryParse (GetChildText (root, "ZScale", "1"), out _zscale);
-        float.TryParse (GetChildText (root, "BackgroundOffset", "0.5"), out _backgroundOffset);
+        float.TryParse (GetChildText (root, "ZScale", "1"), NumberStyles.Float, CultureInfo.InvariantCulture, out _zscale);
+        float.TryParse (GetChildText (root, "BackgroundOffset", "0.5"), NumberStyles.Float, CultureInfo.InvariantCulture, out _backgroundOffset);
 
         XmlElement terrainNode = GetChild (root, "Extent");
         if (terrainNode != null) _extent = new SceneFileExtent (terrainNode);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Xml;
 
 namespace ZalroFen.Shared
@@ -127,7 +128,7 @@ namespace ZalroFen.Shared
     {
       if (node.HasAttribute ("name")) _name = node.GetAttribute ("name");
 
-      double.TryParse (SceneFile.GetChildText (node, "Time", "0"), out _time);
+      double.TryParse (SceneFile.GetChildText (node, "Time", "0"), NumberStyles.Float, CultureInfo.InvariantCulture, out _time);
 
       XmlElement mainNode = SceneFile.GetChild (node, "CameraPosition");
       if (mainNode != null)
@@ -169,9 +170,9 @@ namespace ZalroFen.Shared
       XmlElement bookmarkNode = parent.OwnerDocument.CreateElement ("Bookmark");
 
       bookmarkNode.SetAttribute ("name", _name);
-      // Time is written with the current culture, and it is read back with the current culture
-      // too, so files may not move between locales.
-      SceneFile.AddTextNode (bookmarkNode, "Time", _time.ToString());
+      // Time is written and read back with the invariant culture, so files may move between
+      // locales.
+      SceneFile.AddTextNode (bookmarkNode, "Time", _time.ToString(CultureInfo.InvariantCulture));
 
       XmlElement cameraPoistionNode = parent.OwnerDocument.CreateElement ("CameraPosition");
       bookmarkNode.AppendChild (cameraPoistionNode);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 namespace ZalroFen.Shared
@@ -27,27 +28,27 @@ namespace ZalroFen.Shared
 
         /// <summary>
         /// All six attributes are required. A missing one gives an empty string, and double.Parse
-        /// then throws. Both sides use the current culture.
+        /// then throws. Both sides use the invariant culture.
         /// </summary>
         public SceneFileExtent(XmlElement node)
         {
-            _xmin = double.Parse(node.GetAttribute("xmin"));
-            _xmax = double.Parse(node.GetAttribute("xmax"));
-            _ymin = double.Parse(node.GetAttribute("ymin"));
-            _ymax = double.Parse(node.GetAttribute("ymax"));
-            _zmin = double.Parse(node.GetAttribute("zmin"));
-            _zmax = double.Parse(node.GetAttribute("zmax"));
+            _xmin = double.Parse(node.GetAttribute("xmin"), CultureInfo.InvariantCulture);
+            _xmax = double.Parse(node.GetAttribute("xmax"), CultureInfo.InvariantCulture);
+            _ymin = double.Parse(node.GetAttribute("ymin"), CultureInfo.InvariantCulture);
+            _ymax = double.Parse(node.GetAttribute("ymax"), CultureInfo.InvariantCulture);
+            _zmin = double.Parse(node.GetAttribute("zmin"), CultureInfo.InvariantCulture);
+            _zmax = double.Parse(node.GetAttribute("zmax"), CultureInfo.InvariantCulture);
         }
 
         public void Save(XmlNode parent, string name)
         {
             XmlElement node = parent.OwnerDocument.CreateElement(name);
-            node.SetAttribute("xmin", _xmin.ToString());
-            node.SetAttribute("xmax", _xmax.ToString());
-            node.SetAttribute("ymin", _ymin.ToString());
-            node.SetAttribute("ymax", _ymax.ToString());
-            node.SetAttribute("zmin", _zmin.ToString());
-            node.SetAttribute("zmax", _zmax.ToString());
+            node.SetAttribute("xmin", _xmin.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("xmax", _xmax.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("ymin", _ymin.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("ymax", _ymax.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("zmin", _zmin.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("zmax", _zmax.ToString(CultureInfo.InvariantCulture));
             parent.AppendChild(node);
         }
 

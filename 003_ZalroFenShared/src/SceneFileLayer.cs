@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.IO;
 
@@ -57,8 +58,8 @@ namespace ZalroFen.Shared
             if (node.HasAttribute("id"))
                 _id = uint.Parse(node.GetAttribute("id"));
             // The default is passed as text and parsed back, so a missing Priority yields 0. Both
-            // sides use the current culture.
-            _priority = float.Parse(SceneFile.GetChildText(node, "Priority", _priority.ToString()));
+            // sides use the invariant culture.
+            _priority = float.Parse(SceneFile.GetChildText(node, "Priority", _priority.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
             _sourcePath = SceneFile.GetChildText(node, "SourcePath", _sourcePath);
             _modelFilePrefix = SceneFile.GetChildText(node, "ModelFilePrefix", _modelFilePrefix);
             _imageFile = SceneFile.GetChildText(node, "ImageFile", _imageFile);
@@ -68,7 +69,7 @@ namespace ZalroFen.Shared
             // The comparison ignores case, and only "true" counts as true. A missing element means
             // true, but any other text means false.
             _castsShadows = (SceneFile.GetChildText(node, "CastsShadows", "true").ToLower() == "true");
-            if (!float.TryParse(SceneFile.GetChildText(node, "Opacity", "1"), out _opacity))
+            if (!float.TryParse(SceneFile.GetChildText(node, "Opacity", "1"), NumberStyles.Float, CultureInfo.InvariantCulture, out _opacity))
             {
                 _opacity = 1.0f;
             }
@@ -109,12 +110,12 @@ namespace ZalroFen.Shared
             layerNode.SetAttribute("name", _name);
             layerNode.SetAttribute("id", _id.ToString());
 
-            SceneFile.AddTextNode(layerNode, "Priority", _priority.ToString());
+            SceneFile.AddTextNode(layerNode, "Priority", _priority.ToString(CultureInfo.InvariantCulture));
             SceneFile.AddTextNode(layerNode, "SourcePath", _sourcePath);
             SceneFile.AddTextNode(layerNode, "LayerType", _layerType.ToString());
             SceneFile.AddTextNode(layerNode, "LabelField", _labelField);
             SceneFile.AddTextNode(layerNode, "LinkField", _linkField);
-            SceneFile.AddTextNode(layerNode, "Opacity", _opacity.ToString());
+            SceneFile.AddTextNode(layerNode, "Opacity", _opacity.ToString(CultureInfo.InvariantCulture));
             // Lower-cased so that it reads back as "true" or "false".
             SceneFile.AddTextNode(layerNode, "CastsShadows", _castsShadows.ToString().ToLower());
 

@@ -175,7 +175,7 @@ namespace ZalroFen.Shared {
                 frame.CameraDirection = dir;
                 frame.CameraPosition = pos;
                 frame.FocusPoint = dir2;
-                frame.Time = time * p;
+                frame.Time = time;
                 return frame;
             }
         }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 namespace ZalroFen.Shared
@@ -22,9 +23,9 @@ namespace ZalroFen.Shared
 
     public SceneFileVector(XmlElement node)
     {
-      double.TryParse(SceneFile.GetChildText(node, "x", "0"), out _x);
-      double.TryParse(SceneFile.GetChildText(node, "y", "0"), out _y);
-      double.TryParse(SceneFile.GetChildText(node, "z", "0"), out _z);
+      double.TryParse(SceneFile.GetChildText(node, "x", "0"), NumberStyles.Float, CultureInfo.InvariantCulture, out _x);
+      double.TryParse(SceneFile.GetChildText(node, "y", "0"), NumberStyles.Float, CultureInfo.InvariantCulture, out _y);
+      double.TryParse(SceneFile.GetChildText(node, "z", "0"), NumberStyles.Float, CultureInfo.InvariantCulture, out _z);
     }
 
     public SceneFileVector Clone()
@@ -35,9 +36,9 @@ namespace ZalroFen.Shared
     public void Save(XmlNode parent)
     {
       XmlElement node = parent.OwnerDocument.CreateElement("Vector");
-      SceneFile.AddTextNode(node, "x", _x.ToString());
-      SceneFile.AddTextNode(node, "y", _y.ToString());
-      SceneFile.AddTextNode(node, "z", _z.ToString());
+      SceneFile.AddTextNode(node, "x", _x.ToString(CultureInfo.InvariantCulture));
+      SceneFile.AddTextNode(node, "y", _y.ToString(CultureInfo.InvariantCulture));
+      SceneFile.AddTextNode(node, "z", _z.ToString(CultureInfo.InvariantCulture));
       parent.AppendChild(node);
     }
 

@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Text;
+using System.Threading;
 using ZalroFen.Shared;
 using Xunit;
 
@@ -54,6 +57,25 @@ namespace ZalroFen.Tests
       Assert.Equal(3, read.Bookmarks[0].CameraPosition.Z);
       Assert.Equal("View", read.Tours.GetByName("Tour").Bookmarks[0].Name);
       Assert.Equal(5, read.Settings.GetIntegerSetting("Viewer", "Speed", 0));
+    }
+
+    [Fact]
+    public void SceneFileNumbersReadTheSameUnderAnyCulture()
+    {
+      CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+      try
+      {
+        string xml = "<Scene><ZScale>2.5</ZScale><Extent xmin=\"0.5\" xmax=\"1\" ymin=\"0\" ymax=\"1\" zmin=\"0\" zmax=\"1\"/></Scene>";
+        SceneFile scene = new SceneFile(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+        Assert.Equal(2.5f, scene.ZScale);
+        Assert.Equal(0.5f, scene.BackgroundOffset);
+        Assert.Equal(0.5, scene.Extent.XMin);
+      }
+      finally
+      {
+        Thread.CurrentThread.CurrentCulture = culture;
+      }
     }
 
     [Fact]
