@@ -114,15 +114,16 @@ namespace ZalroFen.Shared
     /// </summary>
     public void CopyIntoPackage (string filename, string name)
     {
+      FileStream file = null;
       try
       {
-        FileStream file = new FileStream (filename, FileMode.Open, FileAccess.Read);
+        file = new FileStream (filename, FileMode.Open, FileAccess.Read);
         CopyIntoPackage (file, name);
-        file.Close();
       }
-      catch (IOException)
+      catch (IOException) when (file == null)
       {
-        // Ok, the file is probably locked, try copying it to a temp file and copy that ...
+        // Ok, the file could not be opened, it is probably locked, try copying it to a temp file
+        // and copy that ... (a failure while its entry is written reaches the caller)
 
         string tempFile = Path.GetTempFileName();
 
@@ -139,6 +140,13 @@ namespace ZalroFen.Shared
         catch
         {
         }        
+      }
+      finally
+      {
+        if (file != null)
+        {
+          file.Close();
+        }
       }
     }
 
@@ -224,11 +232,11 @@ namespace ZalroFen.Shared
         if (entry.Name.StartsWith (folder))
         {
           string filename = Path.Combine (destFolder, Path.GetFileName (entry.Name));
-          Stream input = _file.GetInputStream (entry);
-          
-          FileStream output = new FileStream (filename, FileMode.Create);
-          CopyStream (input, output);
-          output.Close();
+          using (Stream input = _file.GetInputStream (entry))
+          using (FileStream output = new FileStream (filename, FileMode.Create))
+          {
+            CopyStream (input, output);
+          }
         }
       }
     }
