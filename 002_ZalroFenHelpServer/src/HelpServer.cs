@@ -7,7 +7,8 @@ namespace ZalroFen.HelpServer
 	
 	/// <summary>
 	/// Static wrappers over the HTML Help API. Each parameterless overload uses HTML_HELP_FILE; the
-	/// others take the help file path. Every call passes 0 as the caller window.
+	/// others take the help file path. Every call but the search (given its owner) passes 0 as the
+	/// caller window.
 	/// </summary>
 	public class HelpServer
 	{
@@ -109,7 +110,7 @@ namespace ZalroFen.HelpServer
             // fExecute is set with an empty query, so no search terms are supplied.
             config.searchQuery = "";
             config.window = "";
-			return HtmlHelpQuery(0, helpFile, HH_DISPLAY_SEARCH, ref config);
+			return HtmlHelpQuery(hwndOwner, helpFile, HH_DISPLAY_SEARCH, ref config);
 		}
 
 		public static int DisplayIndex()
