@@ -813,11 +813,11 @@ namespace ZalroFen.MxExtension
 
         private void ShowScene()
         {
+            // Setting Text and Checked raises TextChanged and CheckedChanged. The flag keeps those
+            // handlers from marking the dialog as changed while it is being filled.
+            _ignoreControls = true;
             txtExportPath.Text = _scene.ExportFileName;
             txtSkybox.Text = _scene.Skybox;
-            // Setting Checked raises CheckedChanged. The flag keeps those handlers from marking
-            // the dialog as changed while it is being filled.
-            _ignoreControls = true;
             chkCopyData.Checked = _scene.CopyData;
             chkCopyFiles.Checked = _scene.CopyResources;
             chkUpdateScene.Checked = _scene.UpdateScene;
@@ -884,11 +884,12 @@ namespace ZalroFen.MxExtension
                 ConformLayerSettings();
             }
             // The map list is rebuilt from the item tags only after ConformLayerSettings, because
-            // that method writes into those tag objects.
+            // that method writes into those tag objects. The scene gets copies, so later edits of
+            // the tags wait for the next Apply.
             _scene.Maps.Clear();
             foreach (ListViewItem item in lstMaps.Items)
             {
-                _scene.Maps.Add((ExportMap)item.Tag);
+                _scene.Maps.Add(((ExportMap)item.Tag).Clone());
             }
             ArcUtil.SetDocumentDirty((IDocument)_scene.MxDocument);
         }
@@ -1462,7 +1463,6 @@ namespace ZalroFen.MxExtension
         {
             if (!_ignoreControls)
             {
-                _scene.CopyData = chkCopyData.Checked;
                 ValueChanged();
             }
         }
@@ -1471,7 +1471,6 @@ namespace ZalroFen.MxExtension
         {
             if (!_ignoreControls)
             {
-                _scene.CopyResources = chkCopyFiles.Checked;
                 ValueChanged();
             }
         }
@@ -1480,7 +1479,6 @@ namespace ZalroFen.MxExtension
         {
             if (!_ignoreControls)
             {
-                _scene.UpdateScene = chkUpdateScene.Checked;
                 ValueChanged();
             }
         }
@@ -1515,7 +1513,10 @@ namespace ZalroFen.MxExtension
 
         private void txtExportPath_TextChanged(object sender, EventArgs e)
         {
-            ValueChanged();
+            if (!_ignoreControls)
+            {
+                ValueChanged();
+            }
         }
 
     }

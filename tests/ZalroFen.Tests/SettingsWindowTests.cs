@@ -176,6 +176,7 @@ namespace ZalroFen.Tests
       Get<TextBox>(w, "txtAuthor").Text = "Surveyor";
       Select(Get<ComboBox>(w, "cboTerrainLayer"), "dem");
       Get<CheckBox>(w, "chkClipToTerrain").Checked = true;
+      Get<CheckBox>(w, "chkCopyData").Checked = true;
       Select(Get<ListView>(w, "lstLayers"), "parcels");
       When<LayerSettingsWindow>(l =>
       {
@@ -187,13 +188,16 @@ namespace ZalroFen.Tests
       Select(Get<ListView>(w, "lstLayers"), "roads");
       Click(w, "btnDeleteLayerSettings_Click");
       Assert.NotNull(Export3DLayerExt.GetLayerExtension(_roads, false));
+      Assert.False(_scene.CopyData);
 
       Click(w, "btnApply_Click");
+      Get<CheckBox>(w, "chkClipToTerrain").Checked = false;
 
       Assert.Equal(Path.Combine(_data, "out.scene"), _scene.ExportFileName);
       Assert.Equal("Surveyor", _scene.Author);
       Assert.Same(_dem, _scene.Maps.GetExportMap(_map).TerrainLayer);
       Assert.True(_scene.Maps.GetExportMap(_map).ClipToTerrain);
+      Assert.True(_scene.CopyData);
       ExportLayer parcels = _scene.GetExportLayer(_parcels, false);
       Assert.Equal(ExportSurfaceType.Flat, parcels.Settings.Top.Surface);
       Assert.Equal(9, parcels.Settings.Top.Height);
