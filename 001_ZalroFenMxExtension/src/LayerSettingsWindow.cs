@@ -1070,8 +1070,9 @@ namespace ZalroFen.MxExtension
         private void btnNewFieldMapItem_Click(object sender, EventArgs e)
         {
             ExportSettings settings = CreateNewFieldMapSetting();
-            if (settings != null)
+            if (settings != null && !_layerSettings.SettingsMap.ContainsKey(settings.FieldValue))
             {
+                _layerSettings.SettingsMap[settings.FieldValue] = settings;
                 ListViewItem item = this.lstFieldMapValues.Items.Add(Convert.ToString(settings.FieldValue));
                 item.Checked = true;
                 item.Tag = settings;
@@ -1308,6 +1309,11 @@ namespace ZalroFen.MxExtension
                 {
                     ApplySharedTopSettings();
                 }
+                else if (chkSharedTopSettings.Checked)
+                {
+                    // Refused: unticking the box runs this handler again, which clears the flag.
+                    chkSharedTopSettings.Checked = false;
+                }
                 ValueChanged();
             }
         }
@@ -1518,6 +1524,11 @@ namespace ZalroFen.MxExtension
                 {
                     ApplySharedSideSettings();
                 }
+                else if (chkSharedSideSettings.Checked)
+                {
+                    // Refused: unticking the box runs this handler again, which clears the flag.
+                    chkSharedSideSettings.Checked = false;
+                }
                 ValueChanged();
             }
         }
@@ -1593,7 +1604,7 @@ namespace ZalroFen.MxExtension
         private void rdoSideHeightField_CheckedChanged(object sender, EventArgs e)
         {
             cboSideHeightField.Enabled = rdoSideHeightField.Checked;
-            if (!IgnoreSettingControls)
+            if (!IgnoreSettingControls && rdoSideHeightField.Checked)
             {
                 _settings.Sides.UseHeightField = true;
                 _settings.Sides.HeightField = (string)ComboItem.GetSelectedValue(cboSideHeightField);
@@ -1713,6 +1724,11 @@ namespace ZalroFen.MxExtension
                 if (chkSharedModelSettings.Checked && ConfirmShareSettings())
                 {
                     ApplySharedModelSettings();
+                }
+                else if (chkSharedModelSettings.Checked)
+                {
+                    // Refused: unticking the box runs this handler again, which clears the flag.
+                    chkSharedModelSettings.Checked = false;
                 }
                 ValueChanged();
             }

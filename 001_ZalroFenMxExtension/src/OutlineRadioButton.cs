@@ -27,13 +27,14 @@ namespace ZalroFen.MxExtension
         }
 
         /// <summary>
-        /// Returns the stored user colour, not the highlighted colour being painted.
+        /// Returns the colour being painted: the selected colour while checked, else the user's
+        /// colour, which the setter keeps.
         /// </summary>
         public override Color BackColor
         {
             get
             {
-                return _BackColor;
+                return base.BackColor;
             }
             set
             {

@@ -30,6 +30,7 @@ namespace ZalroFen.Tests
     readonly List<string> _messages = new List<string>();
     readonly List<Timer> _timers = new List<Timer>();
     readonly List<Form> _windows = new List<Form>();
+    DialogResult _answer = DialogResult.Yes;
 
     static SettingsWindowTests()
     {
@@ -47,11 +48,11 @@ namespace ZalroFen.Tests
       _spots = _app.Doc.AddData(_map, Path.Combine(_data, "spots.shp"));
       _dem = _app.Doc.AddData(_map, Path.Combine(_data, "dem.asc"));
       _scene = ZalroFenExtension.GetInstance(_app).CreateScene();
-      // Message boxes are answered Yes (or closed) and their text kept.
+      // Message boxes are answered with _answer (or closed) and their text kept.
       When(f => f.GetType().Name == "MessageBoxForm", f =>
       {
         _messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
-        f.DialogResult = DialogResult.Yes;
+        f.DialogResult = _answer;
         f.Close();
       }, true);
     }
@@ -231,14 +232,30 @@ namespace ZalroFen.Tests
     public void ValueBasedLayerTakesEveryValueOfItsField()
     {
       LayerSettingsWindow l = LayerWindow(_parcels);
-      Get<RadioButton>(l, "rdoSubValue").Checked = true;
+      RadioButton value = Get<RadioButton>(l, "rdoSubValue");
+      value.Checked = true;
+      Bitmap bitmap = new Bitmap(value.Width, value.Height);
+      value.DrawToBitmap(bitmap, new Rectangle(Point.Empty, value.Size));
+      Assert.Equal(Color.LightSkyBlue.ToArgb(), bitmap.GetPixel(2, 2).ToArgb());
       Select(Get<ComboBox>(l, "cboFieldMapField"), "NAME");
       Click(l, "btnAddAllFieldMapItems_Click");
+      Click(l, "btnNewFieldMapItem_Click");
+      Get<CheckBox>(l, "chkSharedSideSettings").Checked = false;
+      Select(Get<ListView>(l, "lstFieldMapValues"), "alpha");
+      Get<RadioButton>(l, "rdoSideHeightField").Checked = true;
+      Select(Get<ComboBox>(l, "cboSideHeightField"), "CODE");
+      Select(Get<ListView>(l, "lstFieldMapValues"), "beta");
+      CheckBox shared = Get<CheckBox>(l, "chkSharedTopSettings");
+      shared.Checked = false;
+      _answer = DialogResult.No;
+      shared.Checked = true;
       Click(l, "btnOK_Click");
 
       Assert.Equal(ExportType.FieldMap, l.LayerSettings.ExportType);
       Assert.Equal("NAME", l.LayerSettings.SettingsMapField);
-      Assert.Equal(new[] { ExportLayer.AllOtherValues, "alpha", "beta" }, l.LayerSettings.SettingsMap.Keys.Cast<object>().Select(Convert.ToString).OrderBy(k => k));
+      Assert.False(l.LayerSettings.SharedTopSettings);
+      Assert.NotEqual("CODE", l.LayerSettings.SettingsMap["beta"].Sides.HeightField);
+      Assert.Equal(new[] { "", ExportLayer.AllOtherValues, "alpha", "beta" }, l.LayerSettings.SettingsMap.Keys.Cast<object>().Select(Convert.ToString).OrderBy(k => k));
     }
 
     [Fact]
