@@ -94,6 +94,7 @@ namespace ZalroFen.MxExtension
             this.udWidth.DecimalPlaces = 2;
             this.udWidth.Enabled = false;
             this.udWidth.Location = new System.Drawing.Point(104, 64);
+            this.udWidth.Maximum = new decimal(new int[] { 100000, 0, 0, 0 });
             this.udWidth.Minimum = new decimal(new int[] { 1, 0, 0, 131072 });
             this.udWidth.Name = "udWidth";
             this.udWidth.Size = new System.Drawing.Size(72, 20);
@@ -124,6 +125,7 @@ namespace ZalroFen.MxExtension
             this.udHeight.DecimalPlaces = 2;
             this.udHeight.Enabled = false;
             this.udHeight.Location = new System.Drawing.Point(104, 64);
+            this.udHeight.Maximum = new decimal(new int[] { 100000, 0, 0, 0 });
             this.udHeight.Minimum = new decimal(new int[] { 1, 0, 0, 131072 });
             this.udHeight.Name = "udHeight";
             this.udHeight.Size = new System.Drawing.Size(72, 20);

@@ -381,8 +381,11 @@ namespace ZalroFen.Tests
     {
       string image = Path.Combine(_data, "wide.png");
       new Bitmap(16, 8).Save(image, ImageFormat.Png);
-      TextureSettingsWindow t = Show(new TextureSettingsWindow { Material = new ExportMaterial { MaterialType = ExportMaterialType.Texture, LibraryMaterial = new LibraryMaterial(image) } });
+      ExportMaterial material = new ExportMaterial { MaterialType = ExportMaterialType.Texture, LibraryMaterial = new LibraryMaterial(image) };
+      material.TextureSettings.Width = 300;
+      TextureSettingsWindow t = Show(new TextureSettingsWindow { Material = material });
       Get<CheckBox>(t, "chkLockRatio").Checked = true;
+      Assert.Equal(150, t.Material.TextureSettings.Height);
       Get<NumericUpDown>(t, "udWidth").Value = 10;
 
       Assert.Equal(5, t.Material.TextureSettings.Height);
