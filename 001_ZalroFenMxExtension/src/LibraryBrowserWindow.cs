@@ -71,6 +71,7 @@ namespace ZalroFen.MxExtension
                 _instance = new LibraryBrowserWindow();
             }
 
+            _instance.Text = title;
             _instance.BrowseOptions = options;
             _instance.BrowseType = browseType;
             // On the first call the tree is still empty here, so _envNode and _matNode are null
@@ -526,8 +527,8 @@ namespace ZalroFen.MxExtension
                             if (library)
                             {
                                 // Library nodes store a path relative to the root. With root
-                                // "D:\Lib", the folder "D:\Lib\Wood" stores "\Wood".
-                                path = direc.FullName.Substring(_libraryRoot.Length);
+                                // "D:\Lib" or "D:\Lib\", the folder "D:\Lib\Wood" stores "Wood".
+                                path = direc.FullName.Substring(_libraryRoot.Length).TrimStart(Path.DirectorySeparatorChar);
                             }
                             else
                             {
@@ -585,7 +586,7 @@ namespace ZalroFen.MxExtension
                             {
                                 ListFolders(direc, child.Nodes, library, recursive);
                             }
-                            else if (direc.GetDirectories().Length > 0)
+                            else if (HasSubfolders(direc))
                             {
                                 // The environment node never gets a placeholder, and a node that
                                 // already has children is left alone.
@@ -621,6 +622,21 @@ namespace ZalroFen.MxExtension
                     }
                 }
                 return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+        /// <summary>
+        /// A folder that cannot be read counts as having no subfolders, so ListFolders goes on
+        /// with its siblings.
+        /// </summary>
+        private static bool HasSubfolders(DirectoryInfo folder)
+        {
+            try
+            {
+                return folder.GetDirectories().Length > 0;
             }
             catch
             {
