@@ -384,9 +384,10 @@ namespace ZalroFen.MxExtension
 				var closestRowY = GetRowY(row);
 				var closestColX = GetColX(col);
 
-				// GetRow and GetColumn already clamp, so row and col are never negative here.
-				// Points past the far edge are pinned to the last cell with t = 1.
-				if (row < 0)
+				// GetRow and GetColumn clamp, so points before the near edge are found by their
+				// coordinate and pinned to the first cell with t = 0. Points past the far edge are
+				// pinned to the last cell with t = 1.
+				if (y < _extent.Min.y)
 				{
 					row = 0;
 					ty = 0;
@@ -401,7 +402,7 @@ namespace ZalroFen.MxExtension
 					ty = (y - closestRowY) / cellSize.y;
 				}
 
-				if (col < 0)
+				if (x < _extent.Min.x)
 				{
 					col = 0;
 					tx = 0;
@@ -417,7 +418,7 @@ namespace ZalroFen.MxExtension
 				}
 
 				// Only the exact corner and border cases are assigned below. Any other combination
-				// keeps Min.z.
+				// keeps Min.z. A t of 1 takes the border row or column above or right of the cell.
 				if (ty == 0 && tx == 0)
 				{
 					z = GetNode(row, col).z;
@@ -428,11 +429,11 @@ namespace ZalroFen.MxExtension
 				}
 				else if (ty == 0 || ty == 1)
 				{
-					z = GeomUtil.Interpolate(GetNode(row, col).z, GetNode(row, col + 1).z, tx);
+					z = GeomUtil.Interpolate(GetNode(row + (int)ty, col).z, GetNode(row + (int)ty, col + 1).z, tx);
 				}
 				else if (tx == 0 || tx == 1)
 				{
-					z = GeomUtil.Interpolate(GetNode(row, col).z, GetNode(row + 1, col).z, ty);
+					z = GeomUtil.Interpolate(GetNode(row, col + (int)tx).z, GetNode(row + 1, col + (int)tx).z, ty);
 				}
 			}
 
@@ -1066,18 +1067,6 @@ namespace ZalroFen.MxExtension
 						{
 							row = _rows - 1;
 							col += edgeCol;
-
-							switch (edgeIdx)
-							{
-								case 1:
-								case 3:
-									col = 0;
-									break;
-
-								default:
-									col = _cols - 1;
-									break;
-							}
 						}
 					}
 				}
@@ -1290,10 +1279,9 @@ namespace ZalroFen.MxExtension
 			_edges = new List<TerrainEdge>();
 			_triangles = new List<TerrainTriangle>();
 
-			// The extent is converted from map coordinates to layer coordinates before the node
-			// positions are laid out.
-			Projection projection = new Projection(_mapProjection, _layerProjection);
-			BoundingBox bounds = projection.Project(_extent);
+			// The extent is already in layer coordinates (map coordinates for a flat terrain),
+			// which Build projects to the map with the nodes once they are filled.
+			BoundingBox bounds = _extent;
 
 			width = bounds.XSize;
 			height = bounds.YSize;

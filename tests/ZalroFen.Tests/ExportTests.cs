@@ -294,6 +294,21 @@ namespace ZalroFen.Tests
       Assert.All(points.Cast<double>(), z => Assert.InRange(z, 10 - 1e-9, 40 + 1e-9));
     }
 
+    [Fact]
+    public void TerrainHeightsAtAndPastItsEdgesInAnotherMapProjection()
+    {
+      // The TIN of spots.shp is the plane z = 10 + x / 30 + y / 5 over its 300 x 100 m; in the
+      // map's projection its eastings are 100 km less.
+      Terrain terrain = new Terrain();
+      terrain.MapProjection = (ESRI.ArcGIS.Geometry.IProjectedCoordinateSystem)ESRI.ArcGIS.Geometry.SpatialReferenceClass.FromWkt(TestData.Utm.Replace("500000.0", "400000.0"));
+      terrain.Build(LayerFactory.OpenTin(Path.Combine(_data, "spots.shp")), null, null, false);
+      Assert.Equal(25, terrain.GetZ(400150, 4000050), 6);
+      // Past the top, right and bottom edges the height is that of the nearest edge.
+      Assert.Equal(35, terrain.GetZ(400150, 4000150), 6);
+      Assert.Equal(30, terrain.GetZ(400450, 4000050), 6);
+      Assert.Equal(15, terrain.GetZ(400150, 3999950), 6);
+    }
+
     double[,] TerrainAfterExport()
     {
       Assert.Empty(Click(new ExportCommand()));
