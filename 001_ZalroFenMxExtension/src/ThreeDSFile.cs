@@ -43,10 +43,14 @@ namespace ZalroFen.MxExtension
 		{
 			_fileName = filename;
 			FileStream fs = new FileStream (filename, FileMode.Open);
-			
-			_chunks = LoadChunks (new BinaryReader (fs), 0);
-
-			fs.Close ();
+			try
+			{
+				_chunks = LoadChunks (new BinaryReader (fs), 0);
+			}
+			finally
+			{
+				fs.Close ();
+			}
 		}
 
 		public void Save (Stream stream)
@@ -112,6 +116,11 @@ namespace ZalroFen.MxExtension
 
 			// size is how big the chunk is overall
 			// dataSize = size - the 6 byte header data
+			// A size below the header's own is corrupt: it would wrap dataSize and seek back.
+			if (size < 6u)
+			{
+				throw new InvalidDataException ("A 3DS chunk declares a size smaller than its header.");
+			}
 			uint dataSize = size - 6u;
 
 			// These types are read only as containers whose data is a sequence of child chunks.

@@ -363,6 +363,17 @@ namespace ZalroFen.Tests
     }
 
     [Fact]
+    public void ModelWithAChunkSmallerThanItsHeaderFailsToLoad()
+    {
+      // The top chunk of Broken.3ds declares a size of 0.
+      string model = Path.Combine(_data, "Broken.3ds");
+      File.WriteAllBytes(model, new byte[] { 0x4D, 0x4D, 0, 0, 0, 0 });
+      System.Threading.Tasks.Task<Exception> load = System.Threading.Tasks.Task.Run(() => Record.Exception(() => new ThreeDSFile().Load(model)));
+      Assert.True(load.Wait(10000));
+      Assert.IsType<InvalidDataException>(load.Result);
+    }
+
+    [Fact]
     public void ExportSelectedExportsWholeSceneFirstThenReplacesOnlyTheSelectedFeatures()
     {
       ExportLayer parcels = Settings(_parcels);
