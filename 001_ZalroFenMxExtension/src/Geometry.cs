@@ -129,7 +129,7 @@ namespace ZalroFen.MxExtension
                 {
                     t = ua;
                     if (result != null)
-                        result.Set(from1.Add(d1).Multiply(ua));
+                        result.Set(from1.Add(d1.Multiply(ua)));
                 }
             }
             return t;

@@ -354,11 +354,9 @@ namespace ZalroFen.MxExtension
 					Triangle tri;
 					// Make sure that this is a valid inner triangle
 					LineSide side = GeomUtil.SegmentSide(a,b,c);
-					// Collinear apexes are kept with a and b swapped so the winding stays
-					// consistent. Points on the right side are rejected.
-					if (side == LineSide.Neither)
-						tri = new Triangle(b,a,c,bi,ai,ci);
-					else if (side == LineSide.Left)
+					// Collinear apexes are taken as points on the left, so the new edges a-c and
+					// c-b keep the ring's order. Points on the right side are rejected.
+					if (side == LineSide.Neither || side == LineSide.Left)
 						tri = new Triangle(a,b,c,ai,bi,ci);
 					else
 						tri = null;
@@ -672,9 +670,9 @@ namespace ZalroFen.MxExtension
 				if (xParallel && normal != Axis.X)
 					t = normal == Axis.Z ? altT2 : altT3;
 				else if (yParallel && normal != Axis.Y)
-					t = normal == Axis.X ? altT1 : altT3;
+					t = normal == Axis.X ? altT3 : altT1;
 				else if (zParallel && normal != Axis.Z)
-					t = (normal == Axis.X ? altT1 : altT2);
+					t = (normal == Axis.X ? altT2 : altT1);
 				else if (GeomUtil.FloatsEqual(altT1, altT2) && normal == Axis.Z ||
 					GeomUtil.FloatsEqual(altT1, altT3) && normal == Axis.Y ||
 					GeomUtil.FloatsEqual(altT2, altT3) && normal == Axis.X)

@@ -840,12 +840,12 @@ namespace ZalroFen.MxExtension
                 else if (yMatch && normal != Axis.Y)
                 {
                     // get the factor from a point that isn't completely sketchy
-                    pct = normal == Axis.X ? cX : cZ;
+                    pct = normal == Axis.X ? cZ : cX;
                 }
                 else if (zMatch && normal != Axis.Z)
                 {
                     // get the factor from a point that isn't completely sketchy
-                    pct = normal == Axis.X ? cX : cY;
+                    pct = normal == Axis.X ? cY : cX;
                 }
                 else if (GeomUtil.FloatsEqual(cX, cY) && normal == Axis.Z ||
                     GeomUtil.FloatsEqual(cX, cZ) && normal == Axis.Y ||

@@ -86,18 +86,18 @@ namespace ZalroFen.MxExtension
 
 		public double Angle (Vector2 v)
 		{
-			// The cosine is capped at 1 so rounding cannot push Acos outside its range; a
-			// zero-length vector gives NaN.
-			return Math.Acos (Math.Min (DotProduct (v) / (Length * v.Length), 1));
+			// The cosine is held between -1 and 1 so rounding cannot push Acos outside its range;
+			// a zero-length vector gives NaN.
+			return Math.Acos (Math.Max (Math.Min (DotProduct (v) / (Length * v.Length), 1), -1));
 		}
 
 		public bool Parallel (Vector2 v)
 		{
 			// Both directions are normalized, so parallel means equal or opposite unit vectors,
-			// compared exactly.
+			// within GeomUtil.Epsilon.
 			Vector2 a = Normalize ();
 			Vector2 b = v.Normalize ();
-			return a.Equals (b) || a.Equals (b.Multiply (-1));
+			return a.Subtract (b).Length < GeomUtil.Epsilon || a.Add (b).Length < GeomUtil.Epsilon;
 		}
 
 		public void Set (double x, double y)

@@ -150,8 +150,8 @@ namespace ZalroFen.MxExtension
 
 		public double Angle (Vector3 v)
 		{
-			// The cosine is capped at 1 as in Vector2.Angle; the result is in radians.
-			return Math.Acos (Math.Min (DotProduct (v) / (Length * v.Length), 1));
+			// The cosine is held between -1 and 1 as in Vector2.Angle; the result is in radians.
+			return Math.Acos (Math.Max (Math.Min (DotProduct (v) / (Length * v.Length), 1), -1));
 		}
 
 		public void Offset (double dx, double dy, double dz)
