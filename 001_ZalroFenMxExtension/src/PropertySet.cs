@@ -206,6 +206,12 @@ namespace ZalroFen.MxExtension
             {
                 string key = (string)entry.Key;
                 object value = entry.Value;
+                // A null value has no type to write; it reads back as missing, as GetProperty
+                // already takes it.
+                if (value == null)
+                {
+                    continue;
+                }
 
                 // Each property becomes an element named after its key, so keys must be valid XML
                 // names.
@@ -254,9 +260,14 @@ namespace ZalroFen.MxExtension
             }
             else
             {
-                // A bare type name is resolved in this class's namespace; Type.GetType returns
-                // null for names it cannot find, which makes the XmlSerializer constructor throw.
-                if (!typeName.Contains("."))
+                // Size and Point are written by their short names, so they are named in their
+                // own assembly. Any other bare type name is resolved in this class's namespace;
+                // Type.GetType returns null for names it cannot find, and reading then throws.
+                if (typeName == "Size" || typeName == "Point")
+                {
+                    typeName = "System.Drawing." + typeName + ", " + typeof(System.Drawing.Size).Assembly.FullName;
+                }
+                else if (!typeName.Contains("."))
                 {
                     typeName = this.GetType().Namespace + "." + typeName;
                 }
@@ -403,8 +414,8 @@ namespace ZalroFen.MxExtension
 
         /// <summary>
         /// Mirrors Load: the XML text is wrapped in a property set under the name "xml", then that
-        /// set writes itself to the stream. Errors are swallowed, so a failed save writes nothing
-        /// or partial data without notice.
+        /// set writes itself to the stream. A failure is shown to the user, and the document is
+        /// saved without these properties.
         /// </summary>
         void IPersistStream.Save(IStream pstm, int fClearDirty)
         {
@@ -416,8 +427,9 @@ namespace ZalroFen.MxExtension
 
                 ((IPersistStream)set).Save(pstm, fClearDirty);
             }
-            catch
+            catch (Exception ex)
             {
+                Util.ShowError(null, ex);
             }
         }
 

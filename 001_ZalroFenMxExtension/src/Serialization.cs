@@ -148,6 +148,8 @@ namespace ZalroFen.MxExtension
 					writer.WriteString(ColorToString((System.Drawing.Color) obj));
 				else if (obj is Guid)
 					writer.WriteString(((Guid) obj).ToString("B"));
+				else if (obj is DateTime)
+					writer.WriteString(((DateTime) obj).ToString("o"));
 				else if (obj is IEnumerable)
 				{
 					// Each item's element is named by its runtime type's short Name. On reading,
@@ -156,7 +158,8 @@ namespace ZalroFen.MxExtension
 					IEnumerator e = ((IEnumerable) obj).GetEnumerator();
 					while (e.MoveNext())
 					{
-						t = e.Current.GetType();
+						// A null item has no type of its own and is written as a null Object.
+						t = e.Current == null ? typeof(object) : e.Current.GetType();
 						writer.WriteStartElement(t.Name);
 						WriteObject(writer, e.Current);
 						writer.WriteEndElement();
@@ -283,8 +286,8 @@ namespace ZalroFen.MxExtension
 		/// <returns>The deserialized object.</returns>
 		public object Deserialize(XmlReader reader)
 		{
-			ConstructorInfo constructor = _T.GetConstructor(new Type[] {});
-			object obj = constructor.Invoke(null);
+			// Activator also makes structs such as Size, which have no parameterless constructor.
+			object obj = Activator.CreateInstance(_T);
 			Deserialize(reader, obj);
 			return obj;
 		}
@@ -355,13 +358,23 @@ namespace ZalroFen.MxExtension
 							else
 								typeName = name;
 
-							// Lookup is by full type name in the executing assembly only. Elements
-							// whose type cannot be created are skipped without error.
+							// Lookup is by full type name in the executing assembly, then by the
+							// collection's own item type, which also finds strings, numbers and
+							// types of other assemblies. Elements whose type cannot be created are
+							// skipped without error.
 							obj = CreateInstance(typeName);
 							if (obj == null && name.IndexOf(".") < 0)
 							{
 								typeName = this.GetType().Namespace + "." + name;
 								obj = CreateInstance(typeName);
+							}
+							type = t.IsGenericType ? t.GetGenericArguments()[0] : null;
+							if (obj == null && type != null && type.Name == name)
+							{
+								if (type.IsPrimitive || type == typeof(string))
+									AddToCollection(value, MakePrimitive(type, child.ReadString()));
+								else
+									obj = CreateInstance(type);
 							}
 
 							if (obj != null)
@@ -381,7 +394,7 @@ namespace ZalroFen.MxExtension
 							{
 								type = GetMemberType(member);
 
-								if (type.IsPrimitive || type.IsEnum || type == typeof(string))
+								if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(DateTime))
 									SetStringValue(member, value, child.ReadString());
 								else if (type == typeof(System.Drawing.Color))
 								{
@@ -437,6 +450,8 @@ namespace ZalroFen.MxExtension
 		/// <returns></returns>
 		private object MakePrimitive(Type type, string value)
 		{
+			if (type.IsEnum)
+				return Enum.Parse(type, value);
 			return Convert.ChangeType(value, type);
 		}
 

@@ -56,6 +56,7 @@ namespace ZalroFen.Tests
       layer.RandomChoices.Add(random);
       PropertySet props = new PropertySet();
       props["ExportSettings"] = layer;
+      props["Frame"] = new System.Drawing.Size(640, 480);
 
       MemoryStream stream = new MemoryStream();
       ((IPersistStream)props).Save(new StreamAdapter(stream), 1);
@@ -67,10 +68,34 @@ namespace ZalroFen.Tests
       Assert.Equal(30, copy.SettingsMap[3.0].Top.Height);
       Assert.Equal(5, copy.SettingsMap[ExportLayer.AllOtherValues].Top.Height);
       Assert.Equal("Tree.dae", copy.RandomChoices[0].ModelFile);
+      Assert.Equal(new System.Drawing.Size(640, 480), read["Frame"]);
       string dir = TestData.Create();
       IFeatureCursor cursor = ((IFeatureLayer)LayerFactory.Open(Path.Combine(dir, "parcels.shp"))).Search(null, false);
       Assert.Equal(30, copy.GetSettings(cursor.NextFeature()).Top.Height);
       Assert.Equal(5, copy.GetSettings(cursor.NextFeature()).Top.Height);
+    }
+
+    public class Note
+    {
+      public ExportType Kind { get; set; }
+      public DateTime When { get; set; }
+      public List<string> Names { get; set; } = new List<string>();
+      public List<Note> Notes { get; set; } = new List<Note>();
+    }
+
+    [Fact]
+    public void SerializerReadsBackEnumsDatesStringsAndItemsOfOtherAssemblies()
+    {
+      Note note = new Note { Kind = ExportType.Image, When = new DateTime(2020, 5, 6, 7, 8, 9, 10) };
+      note.Names.Add("a");
+      note.Notes.Add(null);
+      note.Notes.Add(new Note { Kind = ExportType.FieldMap });
+      Note copy = new Note();
+      XmlSerialize.LoadFromXml(copy, XmlSerialize.SaveToXml(note));
+      Assert.Equal(ExportType.Image, copy.Kind);
+      Assert.Equal(note.When, copy.When);
+      Assert.Equal(new[] { "a" }, copy.Names);
+      Assert.Equal(ExportType.FieldMap, copy.Notes[copy.Notes.Count - 1].Kind);
     }
 
     [Fact]

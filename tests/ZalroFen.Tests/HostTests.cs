@@ -81,6 +81,14 @@ namespace ZalroFen.Tests
       Assert.Equal(7u, settings.LayerID);
       Assert.Equal(3, settings.ExportSettings.Priority);
       Assert.Same(loaded, Extension.Scene.FindLayerByID(7));
+
+      // A document saved without a scene opens with a new one, not with the last one loaded.
+      _app.Doc.New();
+      string plain = Path.Combine(_data, "plain" + Program.DocumentExtension);
+      _app.Doc.Save(plain);
+      _app.Doc.Open(document);
+      _app.Doc.Open(plain);
+      Assert.NotEqual(scene.SceneID, Extension.Scene.SceneID);
     }
 
     [Fact]
