@@ -97,7 +97,7 @@ namespace ZalroFen.MxExtension
                     // A map with no saved settings gets new settings under the lowest ID that
                     // neither the entries added so far nor the saved ones hold; these have no
                     // scene set and Export off.
-                    uint id = GetUniqueMapID();
+                    uint id = 0;
                     while (maps.Exists(m => m.ID == id) || GetByID(id) != null) id++;
                     expMap = new ExportMap(map, id);
                 }
